@@ -1,0 +1,9 @@
+namespace EvleTra.ActiveDirectoryJanitor
+{
+	internal struct PingResult
+	{
+		public bool online;
+		public int pingTime;
+		public string errorMessage;
+	}
+}

@@ -1,0 +1,11 @@
+namespace EvleTra.ActiveDirectoryJanitor
+{
+	internal enum PropertyCost
+	{
+		AD_Cheap,
+		DC_Medium,
+		Net_Expensive,
+		Client_VeryExpensive,
+		None
+	}
+}

@@ -1,0 +1,12 @@
+namespace EvleTra.ActiveDirectoryJanitor
+{
+	public enum ScanningState
+	{
+		Scanning,
+		Aborting,
+		Aborted,
+		Done,
+		DoneOffline,
+		Error
+	}
+}

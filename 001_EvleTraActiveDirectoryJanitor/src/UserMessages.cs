@@ -1,0 +1,13 @@
+namespace EvleTra.ActiveDirectoryJanitor
+{
+	internal enum UserMessages
+	{
+		ObjectsAddedFromOu,
+		ObjectsAddedFromOuCaption,
+		ObjectName,
+		ObjectsName,
+		ObjectNameCapitalized,
+		ObjectsNamecapitalized,
+		PickCaption
+	}
+}

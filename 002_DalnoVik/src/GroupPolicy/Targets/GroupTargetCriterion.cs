@@ -1,0 +1,69 @@
+namespace DalnoVik.GroupPolicy.Targets
+{
+	using DalnoVik.Diagnostics;
+	using System.Security.Principal;
+	using System.Xml;
+
+	/// <summary>
+	/// Use this criterion to set a group policy for users that are members of one or more specified groups
+	/// </summary>
+	public class GroupTargetCriterion : TargetCriterionBase
+	{
+		# region Constructors
+		/// <summary>
+		/// Creates a new instance
+		/// </summary>
+		/// <param name="xmlTargetCriterionRoot">
+		/// A XmlElement representing the current target criterion within the XML target criteria collection
+		/// </param>
+		public GroupTargetCriterion
+			(XmlElement xmlTargetCriterionRoot) : base(xmlTargetCriterionRoot) { }
+
+
+		/// <summary>
+		/// Creates a new instance, this is used when creating a new TargetCriterion from scratch
+		/// </summary>
+		/// <param name="type">
+		/// Equals the value of the type attribute of the current target criterion item. This value
+		/// can be any predefined value or a value specific for you business logic. Must not be null or empty
+		/// </param>
+		public GroupTargetCriterion(string type) : base(type){ }
+
+		#endregion
+
+		#region Public properties
+		/// <summary>
+		/// Gets the meta data version. The policy is stored as an extensible XML document, 
+		/// use this value in order to be sure that the XML document contains a correct XML version. 
+		/// If the XML setup is changed in a new version the attribute version is incremented with 1. 
+		/// This property evalutes to a constant value
+		/// </summary>
+		public override int MetaDataVersion 
+		{ 
+			get 
+			{
+				return 1;
+			}
+		}
+
+		/// <summary>
+		/// Gets the XML representation of the TargetCriteriaItem as a XmlElement
+		/// </summary>
+		protected override string XmlNodeName { get { return "Group"; } }
+
+
+		#endregion
+
+		#region Protected methodds
+		/// <summary>
+		/// Returns an implementation of TargetCriterionItemBase
+		/// </summary>
+		/// <returns>Returns a new GroupTargetCriterionItem</returns>
+		protected override TargetCriterionItemBase GetNewTargetCriterionItem() 
+		{
+			return new GroupTargetCriterionItem();
+		}
+
+		#endregion
+	}
+}
