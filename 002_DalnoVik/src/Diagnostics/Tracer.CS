@@ -184,6 +184,18 @@ namespace DalnoVik.Diagnostics
       }
     }
 
+    public static void LogExit( object returnValue ) 
+    {
+      if( TracingEnabled ) 
+      {
+        string assemblyName = Tracer.GetAssemblyName( Assembly.GetCallingAssembly() );
+        string methodName  = Tracer.GetCallersName( new StackFrame(1) );
+        string message = assemblyName + ": " + "<--- " + methodName + " (" + returnValue + ")" ;
+        Unindent();
+        InnerLog( message );
+      }
+    }
+
     public static void LogExit( string message, params object[] args ) 
     {
       if( TracingEnabled ) 

@@ -21,7 +21,7 @@ namespace DalnoVik.Setup
 			[DllImport("msi.dll", CharSet=CharSet.Unicode)]
 			public static extern int MsiGetPatchInfo(string szPatch, string szAttribute, StringBuilder lpValueBuf, ref int pcchValueBuf);
 			[DllImport("msi.dll", CharSet=CharSet.Unicode)]
-			public static extern int MsiGetPatchInfoEx(string szPatchCode, string szProductCode, string szUserSid, InstallContext dwContext, string szProperty, StringBuilder lpValue, ref int pcchValue);
+			public static extern int MsiGetPatchInfoEx(string szPatchCode, string szProductCode, string szUserSid, InstallContexts dwContext, string szProperty, StringBuilder lpValue, ref int pcchValue);
 			[DllImport("msi.dll", CharSet=CharSet.Unicode)]
 			public static extern int MsiRemovePatches
 				([MarshalAs(UnmanagedType.LPTStr)]string szPatchList

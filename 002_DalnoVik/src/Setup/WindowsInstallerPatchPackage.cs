@@ -30,7 +30,7 @@ namespace DalnoVik.Setup
             public static extern int MsiGetPatchInfo(string szPatch, string szAttribute, StringBuilder lpValueBuf, ref Int32 pcchValueBuf);
 
             [DllImport("msi.dll", CharSet = CharSet.Auto)]
-            public static extern int MsiGetPatchInfoEx(string szPatchCode, string szProductCode, string szUserSid, InstallContext dwContext, string szProperty, StringBuilder lpValue, ref Int32 pcchValue);
+            public static extern int MsiGetPatchInfoEx(string szPatchCode, string szProductCode, string szUserSid, InstallContexts dwContext, string szProperty, StringBuilder lpValue, ref Int32 pcchValue);
 
             [DllImport("msi.dll", CharSet = CharSet.Unicode, SetLastError = true)]
             public static extern int MsiSourceListAddSource([MarshalAs(UnmanagedType.LPTStr)]string szProduct, [MarshalAs(UnmanagedType.LPTStr)] string szUserName, Int32 dwFlags, [MarshalAs(UnmanagedType.LPTStr)] string szSource);

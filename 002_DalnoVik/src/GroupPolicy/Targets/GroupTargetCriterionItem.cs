@@ -7,8 +7,6 @@ using System.ComponentModel;
 
 using DalnoVik.Diagnostics;
 using DalnoVik.GroupPolicy;
-using DalnoVik.Policy;
-using DalnoVik.Policy.Targets;
 using Microsoft.Win32;
 
 namespace DalnoVik.GroupPolicy.Targets

@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using DalnoVik.Diagnostics;
 
-using DalnoVik.Actions;
 
 namespace DalnoVik.Net.Ifp
 {

@@ -1,0 +1,7 @@
+namespace DalnoVik.Gui
+{
+	public interface IHelpMessage
+	{
+		string HelpMessage { get; }
+	}
+}

@@ -1,0 +1,4 @@
+namespace DalnoVik.Gui
+{
+	public delegate void WizardApply(object wizardData);
+}
