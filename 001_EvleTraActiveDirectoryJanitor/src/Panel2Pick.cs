@@ -48,9 +48,9 @@ namespace EvleTra.ActiveDirectoryJanitor
 		private ImageList images;
 		private TextBox txtHelp;
 		private ContextMenu mnuContectSelectedComputers;
-		private MenuItem mnuSelectAll;
-		private MenuItem mnuUnselectAll;
-		private MenuItem mnuRemoveSelected;
+		private System.Windows.Forms.MenuItem mnuSelectAll;
+		private System.Windows.Forms.MenuItem mnuUnselectAll;
+		private System.Windows.Forms.MenuItem mnuRemoveSelected;
 		private ToolTip toolTip1;
 		private ProgressBar progFileImport;
 		private Button btnRemoveComputerFromSelection;

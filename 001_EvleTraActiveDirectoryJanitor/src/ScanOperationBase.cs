@@ -12,10 +12,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using DalnoVik.Diagnostics;
-using DalnoVik.License;
 using DalnoVik.Net.ActiveDirectory;
-using DalnoVik.HCP;
-using DalnoVik.Crypto;
 using DalnoVik.Threading;
 using Microsoft.Win32;
 

@@ -1,4 +1,11 @@
+using System;
 using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Configuration;
+using System.Diagnostics;
+using System.Web.Services;
+using System.Web.Services.Description;
+using System.Web.Services.Protocols;
 
 namespace EvleTra.ActiveDirectoryJanitor.ActiveDirectoryJanitorWebService
 {
@@ -19,4 +26,176 @@ namespace EvleTra.ActiveDirectoryJanitor.ActiveDirectoryJanitorWebService
 
 	[GeneratedCode("System.Web.Services", "2.0.50727.42")]
 	public delegate void HelloWorldCompletedEventHandler(object sender, HelloWorldCompletedEventArgs e);
+
+	[GeneratedCode("System.Web.Services", "2.0.50727.42")]
+	[DebuggerStepThrough]
+	[DesignerCategory("code")]
+	[WebServiceBinding(Name = "MainServiceSoap", Namespace = "http://tempuri.org/")]
+	public partial class MainService : SoapHttpClientProtocol
+	{
+		public MainService()
+		{
+			Url = ConfigurationManager.AppSettings["MainServiceUrl"];
+		}
+
+		[SoapDocumentMethod("http://tempuri.org/GetAdList", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+		public string GetAdList()
+		{
+			object[] results = Invoke("GetAdList", new object[0]);
+			return (string)results[0];
+		}
+
+		[SoapDocumentMethod("http://tempuri.org/GetLatestUpgradeVersionInfo", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+		public string GetLatestUpgradeVersionInfo(string localVersionXml)
+		{
+			object[] results = Invoke("GetLatestUpgradeVersionInfo", new object[] { localVersionXml });
+			return (string)results[0];
+		}
+
+		[SoapDocumentMethod("http://tempuri.org/GetLatestVersionInfo", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+		public string GetLatestVersionInfo()
+		{
+			object[] results = Invoke("GetLatestVersionInfo", new object[0]);
+			return (string)results[0];
+		}
+
+		[SoapDocumentMethod("http://tempuri.org/GetURL", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+		public string GetURL(string name)
+		{
+			object[] results = Invoke("GetURL", new object[] { name });
+			return (string)results[0];
+		}
+	}
+
+	[GeneratedCode("System.Web.Services", "2.0.50727.42")]
+	[DebuggerStepThrough]
+	[DesignerCategory("code")]
+	public partial class GetAdListCompletedEventArgs : AsyncCompletedEventArgs
+	{
+		private object[] results;
+
+		internal GetAdListCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
+		{
+			this.results = results;
+		}
+
+		public string Result
+		{
+			get
+			{
+				RaiseExceptionIfNecessary();
+				return (string)results[0];
+			}
+		}
+	}
+
+	[GeneratedCode("System.Web.Services", "2.0.50727.42")]
+	[DebuggerStepThrough]
+	[DesignerCategory("code")]
+	public partial class GetCurrentVersionNumberCompletedEventArgs : AsyncCompletedEventArgs
+	{
+		private object[] results;
+
+		internal GetCurrentVersionNumberCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
+		{
+			this.results = results;
+		}
+
+		public string Result
+		{
+			get
+			{
+				RaiseExceptionIfNecessary();
+				return (string)results[0];
+			}
+		}
+	}
+
+	[GeneratedCode("System.Web.Services", "2.0.50727.42")]
+	[DebuggerStepThrough]
+	[DesignerCategory("code")]
+	public partial class GetLatestUpgradeVersionInfoCompletedEventArgs : AsyncCompletedEventArgs
+	{
+		private object[] results;
+
+		internal GetLatestUpgradeVersionInfoCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
+		{
+			this.results = results;
+		}
+
+		public string Result
+		{
+			get
+			{
+				RaiseExceptionIfNecessary();
+				return (string)results[0];
+			}
+		}
+	}
+
+	[GeneratedCode("System.Web.Services", "2.0.50727.42")]
+	[DebuggerStepThrough]
+	[DesignerCategory("code")]
+	public partial class GetLatestVersionInfoCompletedEventArgs : AsyncCompletedEventArgs
+	{
+		private object[] results;
+
+		internal GetLatestVersionInfoCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
+		{
+			this.results = results;
+		}
+
+		public string Result
+		{
+			get
+			{
+				RaiseExceptionIfNecessary();
+				return (string)results[0];
+			}
+		}
+	}
+
+	[GeneratedCode("System.Web.Services", "2.0.50727.42")]
+	[DebuggerStepThrough]
+	[DesignerCategory("code")]
+	public partial class GetURLCompletedEventArgs : AsyncCompletedEventArgs
+	{
+		private object[] results;
+
+		internal GetURLCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
+		{
+			this.results = results;
+		}
+
+		public string Result
+		{
+			get
+			{
+				RaiseExceptionIfNecessary();
+				return (string)results[0];
+			}
+		}
+	}
+
+	[GeneratedCode("System.Web.Services", "2.0.50727.42")]
+	[DebuggerStepThrough]
+	[DesignerCategory("code")]
+	public partial class HelloWorldCompletedEventArgs : AsyncCompletedEventArgs
+	{
+		private object[] results;
+
+		internal HelloWorldCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
+		{
+			this.results = results;
+		}
+
+		public string Result
+		{
+			get
+			{
+				RaiseExceptionIfNecessary();
+				return (string)results[0];
+			}
+		}
+	}
 }

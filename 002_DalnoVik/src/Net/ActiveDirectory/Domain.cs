@@ -78,7 +78,7 @@ namespace DalnoVik.Net.ActiveDirectory {
                                     }
                                 }
 
-                                LDAPPath = "LDAP://DC=" + domainName.Replace(".", ",DC=");
+                                LDAPPath = "LDAP://" + domainName + "/DC=" + domainName.Replace(".", ",DC=");
                                 Domains.Add(new Domain(LDAPPath, domainName));
                             } catch (Exception e) {
                                 if (Tracer.Enabled) {
@@ -141,7 +141,7 @@ namespace DalnoVik.Net.ActiveDirectory {
         private static string DomainDnsNameToLdapPath(string domainName) {
             string[] ss = domainName.Split(".".ToCharArray());
 
-            StringBuilder tempPath = new StringBuilder("LDAP://");
+            StringBuilder tempPath = new StringBuilder("LDAP://" + domainName + "/");
             foreach (string s in ss) {
                 tempPath.AppendFormat("DC={0},", s);
             }
@@ -509,7 +509,7 @@ namespace DalnoVik.Net.ActiveDirectory {
         /// </summary>
         /// <returns></returns>
         public string[] GetDCPaths() {
-            string path = LDAPPath.Insert(7, Name + "/");
+            string path = LDAPPath;
             DirectoryEntry de = new DirectoryEntry(path);
             DirectorySearcher ds = new DirectorySearcher(de);
 
