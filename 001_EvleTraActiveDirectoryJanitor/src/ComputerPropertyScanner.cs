@@ -104,7 +104,7 @@ namespace EvleTra.ActiveDirectoryJanitor
             {
                 if ( this.DirectoryEntry.Properties["userAccountControl"].Count != 0 )
                 {  
-                    return (int)this.DirectoryEntry.Properties["userAccountControl"][0];
+                    return Convert.ToInt32(this.DirectoryEntry.Properties["userAccountControl"][0]);
                 }
                 return 0;
             }
@@ -339,7 +339,7 @@ namespace EvleTra.ActiveDirectoryJanitor
         #region SpecOps
         private bool hasSpecOpsLoaded = false;
         private bool hasSpecOps;
-        public bool SpecOpsInstalled
+        public bool CaltaFenInstalled
         {
             get 
             {
@@ -391,11 +391,11 @@ namespace EvleTra.ActiveDirectoryJanitor
         }
      
 
-        public string SpecOpsInstalledDate
+        public string CaltaFenInstalledDate
         {
             get
             {
-                if ( this.SpecOpsInstalled )
+                if ( this.CaltaFenInstalled )
                 {
                     string ret = "";
                     System.DirectoryServices.DirectoryEntry infoContainer = DirectoryEntry.Children.Find( "CN=msmq" );
@@ -499,7 +499,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                     dcScanEntry = null; 
                     try
                     {
-                        dcScanEntry = this.OpenObjectInAd( "LDAP://" + dcName + "/" + DirectoryEntry.Path.Replace("LDAP://", ""));
+                        dcScanEntry = this.OpenObjectInAd( "LDAP://" + dcName + "/" + DistinguishedName);
                     }
                     catch(System.Runtime.InteropServices.COMException err)
                     {
@@ -540,7 +540,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                         {
                             if ( dcScanEntry.Properties.Contains("logonCount"))
                             {
-                                logonCountResult += (int)dcScanEntry.Properties["logonCount"].Value;
+                                logonCountResult += Convert.ToInt32(dcScanEntry.Properties["logonCount"].Value);
                             }
                         }
                         catch(System.Exception err)

@@ -1076,7 +1076,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 		private void ClearSelection()
 		{
-			foreach (ListViewItem item in lsvSelectedComputers.Items)
+			foreach (ListViewItem item in new ArrayList(lsvSelectedComputers.Items))
 			{
 				Program.CurrentScanOperation.RemoveObject(item);
 			}

@@ -59,6 +59,9 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 		public long ConvertAdLargeIntPropertyToInt64(PropertyValueCollection property)
 		{
+			if (property.Value is string) {
+				return Convert.ToInt64(property.Value);
+			}
 			ActiveDs.IADsLargeInteger li = (ActiveDs.IADsLargeInteger)property.Value;
 			long l = li.HighPart;
 			l = l << 32;
@@ -144,7 +147,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			{
 				if (DirectoryEntry.Properties["whenCreated"].Count > 0)
 				{
-					return (DateTime)DirectoryEntry.Properties["whenCreated"][0];
+					return Convert.ToDateTime(DirectoryEntry.Properties["whenCreated"][0]);
 				}
 				else
 				{
@@ -211,6 +214,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 				//Att kolla par som inte finns 
 				string parent = DirectoryEntry.Parent.Path.ToString();
+				parent = parent.Substring(parent.IndexOf('/', 7) + 1);
 				parent = parent.Replace("LDAP://", "");
 
 				string[] opar = parent.Split(new Char[] { ',' });
@@ -249,7 +253,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 		{
 			get
 			{
-                int val = (int)DirectoryEntry.Properties["userAccountControl"].Value;
+                int val = Convert.ToInt32(DirectoryEntry.Properties["userAccountControl"].Value);
 				int k = (val & AccountBits_AccountDisabled);
 				return (k == AccountBits_AccountDisabled);
 			}
@@ -257,13 +261,13 @@ namespace EvleTra.ActiveDirectoryJanitor
 			{
 				if (value == true)
 				{
-					int val = (int)DirectoryEntry.Properties["userAccountControl"].Value;
+					int val = Convert.ToInt32(DirectoryEntry.Properties["userAccountControl"].Value);
 					DirectoryEntry.Properties["userAccountControl"].Value = val | AccountBits_AccountDisabled;
 					DirectoryEntry.CommitChanges();
 				}
 				else
 				{
-					int val = (int)DirectoryEntry.Properties["userAccountControl"].Value;
+					int val = Convert.ToInt32(DirectoryEntry.Properties["userAccountControl"].Value);
 					DirectoryEntry.Properties["userAccountControl"].Value = val & ~AccountBits_AccountDisabled;
 					DirectoryEntry.CommitChanges();
 				}
@@ -295,7 +299,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 		public static void DisbleAccount(string ldapPath) {
 			DirectoryEntry de = new DirectoryEntry(ldapPath);
-			int val = (int)de.Properties["userAccountControl"].Value;
+			int val = Convert.ToInt32(de.Properties["userAccountControl"].Value);
 			de.Properties["userAccountControl"].Value = val | AccountBits_AccountDisabled;
 			de.CommitChanges();
 		}
@@ -305,7 +309,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 		public static void EnableAccount(string ldapPath) {
 			DirectoryEntry de = new DirectoryEntry(ldapPath);
-			int val = (int)de.Properties["userAccountControl"].Value;
+			int val = Convert.ToInt32(de.Properties["userAccountControl"].Value);
 			de.Properties["userAccountControl"].Value = val & ~AccountBits_AccountDisabled;
 			de.CommitChanges();
 		}

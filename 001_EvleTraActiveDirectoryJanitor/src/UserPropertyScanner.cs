@@ -51,7 +51,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 		public bool PasswordExpired
 		{
 			get {
-				int val = (int)DirectoryEntry.Properties["userAccountControl"].Value;
+				int val = Convert.ToInt32(DirectoryEntry.Properties["userAccountControl"].Value);
 				int k = (val & AccountBits_PasswordExpired);
 				return (k == AccountBits_PasswordExpired);
 			}
@@ -67,7 +67,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 		public bool PasswordNeverExpires
 		{
 			get {
-				int val = (int)DirectoryEntry.Properties["userAccountControl"].Value;
+				int val = Convert.ToInt32(DirectoryEntry.Properties["userAccountControl"].Value);
 				int k = (val & AccountBits_PasswordNeverExpires);
 				return (k == AccountBits_PasswordNeverExpires);
 			}
@@ -383,7 +383,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                     DirectoryEntry deTest = null;
                     try
                     {
-                        deTest = OpenObjectInAd("LDAP://" + key + "/" + DirectoryEntry.Path.Replace("LDAP://", ""));
+                        deTest = OpenObjectInAd("LDAP://" + key + "/" + DistinguishedName);
                     }
                     catch (System.Runtime.InteropServices.COMException e)
                     {
@@ -434,7 +434,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                         {
                             if (deTest.Properties.Contains("badPwdCount"))
                             {
-                                distributedBadPwd = distributedBadPwd + (int)deTest.Properties["badPwdCount"].Value;
+                                distributedBadPwd = distributedBadPwd + Convert.ToInt32(deTest.Properties["badPwdCount"].Value);
                             }
                         }
                         catch (Exception e)
@@ -446,7 +446,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                         {
                             if (deTest.Properties.Contains("logonCount"))
                             {
-                                distributedLogonCount = distributedLogonCount + (int)deTest.Properties["logonCount"].Value;
+                                distributedLogonCount = distributedLogonCount + Convert.ToInt32(deTest.Properties["logonCount"].Value);
                             }
                         }
                         catch (Exception e)
