@@ -255,12 +255,14 @@ namespace EvleTra.ActiveDirectoryJanitor
                 if (groupSids == null)
                 {
                     string[] load = new string[] { "tokenGroups" };
-                    DirectoryEntry.RefreshCache(load);
-                    if (DirectoryEntry.Properties.Contains("tokenGroups"))
+                    // A separate entry: under Mono RefreshCache(names) leaves only those names in the cache.
+                    DirectoryEntry tokenEntry = new DirectoryEntry(DirectoryEntry.Path);
+                    tokenEntry.RefreshCache(load);
+                    if (tokenEntry.Properties.Contains("tokenGroups"))
                     {
-                        groupSids = new byte[DirectoryEntry.Properties["tokenGroups"].Count][];
+                        groupSids = new byte[tokenEntry.Properties["tokenGroups"].Count][];
                         int i = 0;
-                        foreach (byte[] val in DirectoryEntry.Properties["tokenGroups"])
+                        foreach (byte[] val in tokenEntry.Properties["tokenGroups"])
                         {
                             groupSids[i] = val;
                             i++;

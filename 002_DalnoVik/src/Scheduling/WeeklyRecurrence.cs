@@ -147,6 +147,7 @@ namespace DalnoVik.Scheduling {
             
 			// The scan assumes ascending order. If nothing is at or after now, the first entry is
 			// used and wraps to next week.
+			weekSchedule.Sort();
 			TimeSpan next = weekSchedule[0];
 			for (int i = 0; i < weekSchedule.Count; i++) {
 				if (weekSchedule[i] >= tsNow) {
