@@ -201,6 +201,35 @@ namespace ActiveDirectoryJanitor.Tests
 			}
 		}
 
+		[Fact]
+		public void ExportWritesTheCheckedRowsOnly()
+		{
+			string file = Path.GetTempFileName();
+			try
+			{
+				using (ProgramWindow w = new ProgramWindow())
+				{
+					Dictionary<string, ScanObjectRow> rows = Scan(w, "Scan computers", "ab*");
+					Panel3Scan scan = (Panel3Scan)w.VisiblePanel;
+					w.Run(delegate
+					{
+						rows["abd-laptop"].Checked = true;
+						((SaveFileDialog)ProgramWindow.Get(scan, "dlgSave")).FileName = file;
+						ToolBarItem(scan, 4).PerformClick();
+					});
+					string[] lines = File.ReadAllLines(file, System.Text.Encoding.Unicode);
+					Assert.Equal(2, lines.Length);
+					Assert.StartsWith("\"\"\t\"\"\t\"Ping\"\t\"OU\"\t\"Logons\"", lines[0]);
+					Assert.Contains("\"example.test, Sales, Laptops\"", lines[1]);
+					Assert.DoesNotContain("Reception desk", lines[1]);
+				}
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
 		private static void Ldap(string tool, string ldif)
 		{
 			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo(tool, "-x -H ldap://127.0.0.1/");

@@ -31,5 +31,49 @@ namespace ActiveDirectoryJanitor.Tests
 				Assert.Empty(w.Dialogs);
 			}
 		}
+
+		[Fact]
+		public void WelcomePanelStartsAUserScan()
+		{
+			using (ProgramWindow w = new ProgramWindow())
+			{
+				w.Run(delegate { ProgramWindow.Call(w.VisiblePanel, "btnScanUsers_Click", null, null); });
+				Assert.IsType<Panel2Pick>(w.VisiblePanel);
+				Assert.IsType<UserScanOperation>(Program.CurrentScanOperation);
+				Assert.Same(w.Form, Program.CurrentScanOperation.Owner);
+			}
+		}
+
+		[Fact]
+		public void ChangedSettingsAreAppliedOnLeavingAndReadBack()
+		{
+			int threads = SettingsManager.ThreadCount, retries = SettingsManager.DcRetryCount;
+			try
+			{
+				using (ProgramWindow w = new ProgramWindow())
+				{
+					w.ClickMenu("Settings");
+					ChildPanel options = w.VisiblePanel;
+					w.Run(delegate
+					{
+						((NumericUpDown)ProgramWindow.Get(options, "numThreads")).Value = 4;
+						((NumericUpDown)ProgramWindow.Get(options, "numDcRetries")).Value = 2;
+						((CheckBox)ProgramWindow.Get(options, "chkLogging")).Checked = true;
+					});
+					w.Answer = DialogResult.Yes;
+					w.ClickMenu("Welcome");
+					Assert.Contains("Do you wish to apply the changes?", w.LastDialog);
+				}
+				Assert.Equal(4, SettingsManager.ThreadCount);
+				Assert.Equal(2, SettingsManager.DcRetryCount);
+				Assert.True((bool)ProgramWindow.Get(typeof(Program), "LoggingActivated"));
+			}
+			finally
+			{
+				SettingsManager.ThreadCount = threads;
+				SettingsManager.DcRetryCount = retries;
+				SettingsManager.Logging = false;
+			}
+		}
 	}
 }

@@ -14,31 +14,46 @@ namespace ActiveDirectoryJanitor.Tests
 	internal sealed class ProgramWindow : IDisposable
 	{
 		private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-		private readonly Thread thread;
 		public FormMain Form;
 		public readonly List<string> Dialogs = new List<string>();
 		public DialogResult Answer = DialogResult.OK;
 
+		// One UI thread for the whole test run: under Mono a second message loop after a closed one ends at once.
+		private static Control ui;
+
 		public ProgramWindow()
 		{
-			ManualResetEvent shown = new ManualResetEvent(false);
+			if (ui == null)
+			{
+				ManualResetEvent started = new ManualResetEvent(false);
+				Thread thread = new Thread(delegate()
+				{
+					ui = new Control();
+					ui.CreateControl();
+					System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+					timer.Interval = 50;
+					timer.Tick += delegate { AnswerDialogs(); };
+					timer.Start();
+					started.Set();
+					Application.Run();
+				});
+				thread.SetApartmentState(ApartmentState.STA);
+				thread.IsBackground = true;
+				thread.Start();
+				started.WaitOne();
+			}
+			current = this;
 			Program.CurrentScanOperation = null;
-			thread = new Thread(delegate()
+			ui.Invoke(new Action(delegate
 			{
 				Logger.InitializeLogging("Active Directory Janitor");
 				GuiPersistance.InitializeGuiPersistance(Program.ADJRegistryRoot);
 				Form = new FormMain();
-				System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-				timer.Interval = 50;
-				timer.Tick += delegate { AnswerDialogs(); };
-				timer.Start();
-				Form.Shown += delegate { shown.Set(); };
-				Application.Run(Form);
-			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			shown.WaitOne();
+				Form.Show();
+			}));
 		}
+
+		private static ProgramWindow current;
 
 		/// <summary>Runs code on the UI thread; dialogs it opens are answered with Answer.</summary>
 		public T Run<T>(Func<T> f)
@@ -76,18 +91,23 @@ namespace ActiveDirectoryJanitor.Tests
 			return false;
 		}
 
-		private void AnswerDialogs()
+		private static void AnswerDialogs()
 		{
+			ProgramWindow w = current;
+			if (w == null)
+			{
+				return;
+			}
 			foreach (Form f in CopyOpenForms())
 			{
-				if (f != Form && f.Modal && f.Visible)
+				if (f != w.Form && f.Modal && f.Visible)
 				{
 					FieldInfo text = f.GetType().GetField("msgbox_text", Any);
-					lock (Dialogs)
+					lock (w.Dialogs)
 					{
-						Dialogs.Add(f.Text + ": " + (text != null ? text.GetValue(f) : f.Text));
+						w.Dialogs.Add(f.Text + ": " + (text != null ? text.GetValue(f) : f.Text));
 					}
-					f.DialogResult = Answer;
+					f.DialogResult = w.Answer;
 				}
 			}
 		}
@@ -176,8 +196,8 @@ namespace ActiveDirectoryJanitor.Tests
 
 		public void Dispose()
 		{
-			Run(delegate { Form.Close(); });
-			thread.Join(10000);
+			Run(delegate { Form.Close(); Form.Dispose(); });
+			current = null;
 		}
 	}
 }
