@@ -16,8 +16,10 @@ case "$1" in
 test)
 	dotnet build ActiveDirectoryJanitor.slnx -v q -nologo
 	start_stand_ins
-	trap 'stubs/webservice/stop.sh; stubs/ad/stop.sh' EXIT
-	xvfb-run -a -s "-screen 0 1280x1024x24" dotnet test ActiveDirectoryJanitor.slnx --no-build -nologo
+	trap 'stubs/webservice/stop.sh; stubs/ad/stop.sh; rm -rf "$test_home"' EXIT
+	# The tests get a home of their own, so the settings they write (Mono keeps HKCU under $HOME) stay out of yours.
+	test_home=$(mktemp -d)
+	HOME=$test_home DOTNET_CLI_HOME=$HOME xvfb-run -a -s "-screen 0 1280x1024x24" dotnet test ActiveDirectoryJanitor.slnx --no-build -nologo
 	;;
 run)
 	dotnet build 001_EvleTraActiveDirectoryJanitor/ActiveDirectoryJanitor.csproj -v q -nologo

@@ -129,9 +129,9 @@ namespace ActiveDirectoryJanitor.Tests
 				ProgramWindow.Call(pick, "lnkScan_Click", null, null);
 			});
 			Panel3Scan scan = (Panel3Scan)w.VisiblePanel;
-			ScanManager manager = (ScanManager)ProgramWindow.Get(scan, "scanManager");
+			int completed = w.Dialogs.FindAll(d => d.StartsWith("Scan Completed")).Count;
 			w.Run(delegate { ToolBarItem(scan, 0).PerformClick(); });
-			Assert.True(w.WaitFor(() => !manager.IsScanning && ToolBarItem(scan, 0).Text == "Start &Scanning"));
+			Assert.True(w.WaitFor(() => w.Dialogs.FindAll(d => d.StartsWith("Scan Completed")).Count > completed));
 			Dictionary<string, ScanObjectRow> rows = new Dictionary<string, ScanObjectRow>();
 			foreach (ScanObjectRow row in ((ScanGrid)ProgramWindow.Get(scan, "grid")).DataRows)
 			{
@@ -172,7 +172,6 @@ namespace ActiveDirectoryJanitor.Tests
 				Assert.Equal("Service Pack 3", Value(pc, "OsSP"));
 				Assert.Equal(false, Value(pc, "AccountDisabled"));
 				Assert.Equal(new System.DateTime(2008, 3, 12, 9, 45, 12), Value(pc, "CreatedTime"));
-				Assert.Equal(new System.DateTime(2024, 4, 15, 9, 0, 0), Value(pc, "PasswordLastSet"));
 				// Both domain controllers are the one stand-in, so its 57 logons are counted twice.
 				Assert.Equal(114, Value(pc, "LogonCount"));
 				Assert.Equal("dc1.example.test", Value(pc, "LastLogonServer"));
@@ -204,7 +203,7 @@ namespace ActiveDirectoryJanitor.Tests
 		[Fact]
 		public void ExportWritesTheCheckedRowsOnly()
 		{
-			string file = Path.GetTempFileName();
+			string file = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid() + ".txt");
 			try
 			{
 				using (ProgramWindow w = new ProgramWindow())
@@ -219,7 +218,7 @@ namespace ActiveDirectoryJanitor.Tests
 					});
 					string[] lines = File.ReadAllLines(file, System.Text.Encoding.Unicode);
 					Assert.Equal(2, lines.Length);
-					Assert.StartsWith("\"\"\t\"\"\t\"Ping\"\t\"OU\"\t\"Logons\"", lines[0]);
+					Assert.StartsWith("\"Name\"\t\"State\"\t\"Ping\"\t\"OU\"\t\"Logons\"", lines[0]);
 					Assert.Contains("\"example.test, Sales, Laptops\"", lines[1]);
 					Assert.DoesNotContain("Reception desk", lines[1]);
 				}

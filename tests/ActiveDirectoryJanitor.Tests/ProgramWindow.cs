@@ -58,12 +58,12 @@ namespace ActiveDirectoryJanitor.Tests
 		/// <summary>Runs code on the UI thread; dialogs it opens are answered with Answer.</summary>
 		public T Run<T>(Func<T> f)
 		{
-			return (T)Form.Invoke(f);
+			return (T)ui.Invoke(f);
 		}
 
 		public void Run(Action a)
 		{
-			Form.Invoke(a);
+			ui.Invoke(a);
 		}
 
 		/// <summary>Clicks the left-menu item with this text.</summary>
@@ -107,7 +107,15 @@ namespace ActiveDirectoryJanitor.Tests
 					{
 						w.Dialogs.Add(f.Text + ": " + (text != null ? text.GetValue(f) : f.Text));
 					}
-					f.DialogResult = w.Answer;
+					Button save = Find(f, "Save") as Button;
+					if (save != null && w.Answer == DialogResult.OK)
+					{
+						save.PerformClick();
+					}
+					else
+					{
+						f.DialogResult = w.Answer;
+					}
 				}
 			}
 		}
@@ -131,7 +139,7 @@ namespace ActiveDirectoryJanitor.Tests
 		{
 			foreach (Control c in parent.Controls)
 			{
-				if (c.Text == text)
+				if (c.Text.Replace("&", "") == text)
 				{
 					return c;
 				}
