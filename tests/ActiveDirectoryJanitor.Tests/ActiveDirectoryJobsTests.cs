@@ -40,6 +40,19 @@ namespace ActiveDirectoryJanitor.Tests
 				Assert.Equal(new[] { "abc-pc01", "abd-laptop" }, w.Run(() => Picked(pick)));
 				Assert.Contains("2 accounts were added.", w.LastDialog);
 
+				ComboBox domains = (ComboBox)ProgramWindow.Get(pick, "domainsBox");
+				w.Run(delegate { ProgramWindow.Call(pick, "domainsBox_DropDown", null, null); });
+				Assert.Equal(1, w.Run(() => domains.Items.Count));
+				Assert.Same(DomainManager.LocalDomain, w.Run(() => domains.SelectedItem));
+				Assert.Same(DomainManager.LocalDomain, Program.CurrentScanOperation.CurrentDomain);
+
+				w.Run(delegate
+				{
+					((ListView)ProgramWindow.Get(pick, "lsvSelectedComputers")).Items[0].Selected = true;
+					ProgramWindow.Call(pick, "btnRemoveComputerFromSelection_Click", null, null);
+				});
+				Assert.Equal(1, w.Run(() => Picked(pick).Count));
+
 				w.Run(delegate
 				{
 					((TextBox)ProgramWindow.Get(pick, "txtComputerName")).Text = "nomatch";
@@ -200,8 +213,61 @@ namespace ActiveDirectoryJanitor.Tests
 			}
 		}
 
+		private static ScanProperty Property(string name)
+		{
+			foreach (ScanProperty property in Program.CurrentScanOperation.ScanProperties)
+			{
+				if (property.Name == name)
+				{
+					return property;
+				}
+			}
+			return null;
+		}
+
 		[Fact]
-		public void ExportWritesTheCheckedRowsOnly()
+		public void UncheckedPropertyIsSavedAndLeftOutOfTheScan()
+		{
+			try
+			{
+				using (ProgramWindow w = new ProgramWindow())
+				{
+					Panel2Pick pick = OpenPick(w, "Scan computers");
+					w.Run(delegate { ProgramWindow.Call(pick, "mainLinkScan2_Click", null, null); });
+					ChildPanel properties = w.VisiblePanel;
+					w.Run(delegate
+					{
+						CheckedListBox list = (CheckedListBox)ProgramWindow.Get(properties, "chkBoxAD");
+						list.SetItemChecked(list.Items.IndexOf(Property("Description")), false);
+						ProgramWindow.Call(properties, "mainLinkScan2_Click", null, null);
+					});
+					Panel3Scan scan = (Panel3Scan)w.VisiblePanel;
+					List<string> fields = w.Run(delegate
+					{
+						List<string> names = new List<string>();
+						foreach (Xceed.Grid.Column column in ((ScanGrid)ProgramWindow.Get(scan, "grid")).Columns)
+						{
+							names.Add(column.FieldName);
+						}
+						return names;
+					});
+					Assert.Contains("OU", fields);
+					Assert.DoesNotContain("Description", fields);
+				}
+				using (ProgramWindow w = new ProgramWindow())
+				{
+					w.ClickMenu("Scan computers");
+					Assert.False(Property("Description").Enabled);
+				}
+			}
+			finally
+			{
+				Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(Program.ADJRegistryRoot + @"\ComputerColumns", false);
+			}
+		}
+
+		[Fact]
+		public void ExportWritesTheCheckedRowsAndActionsNeedARegisteredVersion()
 		{
 			string file = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid() + ".txt");
 			try
@@ -221,6 +287,9 @@ namespace ActiveDirectoryJanitor.Tests
 					Assert.StartsWith("\"Name\"\t\"State\"\t\"Ping\"\t\"OU\"\t\"Logons\"", lines[0]);
 					Assert.Contains("\"example.test, Sales, Laptops\"", lines[1]);
 					Assert.DoesNotContain("Reception desk", lines[1]);
+
+					w.Run(delegate { ((ToolStripDropDownItem)ToolBarItem(scan, 2)).DropDownItems[0].PerformClick(); });
+					Assert.Equal("Please Register: This feature is not available in the unregistered version.", w.LastDialog);
 				}
 			}
 			finally
@@ -277,6 +346,20 @@ namespace ActiveDirectoryJanitor.Tests
 					ScanObjectRow pc = Scan(w, "Scan computers", "abc-pc01")["abc-pc01"];
 					Assert.Equal(ScanningState.Error, pc.State);
 					Assert.StartsWith("DC dc9.example.test Error, distributed values not displayed.", (string)Value(pc, "State"));
+
+					// Retried with pauses, the unanswering DC keeps the scan running long enough to stop it.
+					SettingsManager.DcRetryCount = 3;
+					Panel3Scan scan = (Panel3Scan)w.VisiblePanel;
+					int completed = w.Dialogs.FindAll(d => d.StartsWith("Scan Completed")).Count;
+					w.Run(delegate { ToolBarItem(scan, 0).PerformClick(); });
+					Assert.Equal("Stop &Scanning", w.Run(() => ToolBarItem(scan, 0).Text));
+					w.Run(delegate { ToolBarItem(scan, 0).PerformClick(); });
+					Assert.True(w.WaitFor(() => w.Dialogs.FindAll(d => d.StartsWith("Scan Completed")).Count > completed));
+					foreach (ScanObjectRow row in ((ScanGrid)ProgramWindow.Get(scan, "grid")).DataRows)
+					{
+						Assert.Equal(ScanningState.Aborted, row.State);
+					}
+					SettingsManager.DcRetryCount = 1;
 
 					ChooseDcs(w, "dc1.example.test", "dc9.example.test");
 					pc = Scan(w, "Scan computers", "abc-pc01")["abc-pc01"];
