@@ -371,7 +371,9 @@ namespace EvleTra.ActiveDirectoryJanitor
 				// The Theme setter touches menuManager and every panel, so it can only run after
 				// all of them exist.
 				Theme = ThemeManager.DefaultTheme;
-				RestoreWindowState();
+				// Restored once the form has loaded, so the form's auto-scaling is not applied again
+				// to the saved size.
+				Load += delegate { RestoreWindowState(); };
 
 				Licensing.VerifyStoredLicense();
 				UpdateRegistrationStatus();

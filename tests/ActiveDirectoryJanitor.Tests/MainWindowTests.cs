@@ -75,5 +75,18 @@ namespace ActiveDirectoryJanitor.Tests
 				SettingsManager.Logging = false;
 			}
 		}
+
+		[Fact]
+		public void WindowReopensWithTheSizeItClosedWith()
+		{
+			using (ProgramWindow w = new ProgramWindow())
+			{
+				w.Run(delegate { w.Form.Size = new System.Drawing.Size(1000, 700); });
+			}
+			using (ProgramWindow w = new ProgramWindow())
+			{
+				Assert.Equal(new System.Drawing.Size(1000, 700), w.Run(() => w.Form.Size));
+			}
+		}
 	}
 }

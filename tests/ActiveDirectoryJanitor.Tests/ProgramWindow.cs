@@ -44,12 +44,6 @@ namespace ActiveDirectoryJanitor.Tests
 			}
 			current = this;
 			Program.CurrentScanOperation = null;
-			// Under Mono the form's auto-scaling enlarges the restored size at every start, so each window starts from the default.
-			using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Program.ADJRegistryRoot))
-			{
-				key.DeleteValue("Width", false);
-				key.DeleteValue("Height", false);
-			}
 			ui.Invoke(new Action(delegate
 			{
 				Logger.InitializeLogging("Active Directory Janitor");
