@@ -423,7 +423,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			pnlBrowser.Visible = false;
 		}
 
-		private void MenuItemClicked(string itemName)
+		internal void MenuItemClicked(string itemName)
 		{
 			switch (itemName)
 			{

@@ -170,28 +170,17 @@ namespace EvleTra.ActiveDirectoryJanitor
 		#region Event handlers
 
 		/// <summary>
-		/// As FormMain's "Scan computers" menu item: a computer scan already under way is kept
-		/// with its selection; otherwise a new one starts with ClearSelection set. The main form
-		/// is the owner, as there.
+		/// The same as FormMain's "Scan computers" and "Scan users" menu items, which set up the
+		/// scan operation and show the pick panel.
 		/// </summary>
 		private void btnScanComputers_Click(object sender, System.EventArgs e)
 		{
-			if (!(Program.CurrentScanOperation is ComputerScanOperation))
-			{
-				Program.CurrentScanOperation = new ComputerScanOperation(this.ParentForm);
-				Program.CurrentScanOperation.ClearSelection = true;
-			}
-			ShowNextPanel();
+			((FormMain)this.ParentForm).MenuItemClicked("Scan computers");
 		}
 
 		private void btnScanUsers_Click(object sender, System.EventArgs e)
 		{
-			if (!(Program.CurrentScanOperation is UserScanOperation))
-			{
-				Program.CurrentScanOperation = new UserScanOperation(this.ParentForm);
-				Program.CurrentScanOperation.ClearSelection = true;
-			}
-			ShowNextPanel();
+			((FormMain)this.ParentForm).MenuItemClicked("Scan users");
 		}
 
 		#endregion

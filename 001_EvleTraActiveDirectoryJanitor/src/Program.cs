@@ -46,7 +46,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			set { scanOperation = value; }
 		}
 
-		static bool LoggingActivated
+		internal static bool LoggingActivated
 		{
 			get
 			{

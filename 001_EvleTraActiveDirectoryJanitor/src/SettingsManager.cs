@@ -40,7 +40,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 		/// </summary>
 		public static bool Logging
 		{
-			get { return GetValue("Logging", 0) == 1; }
+			get { return Program.LoggingActivated; }
 			set { SetValue("Logging", value ? "1" : "0"); }
 		}
 

@@ -142,15 +142,20 @@ namespace ActiveDirectoryJanitor.Tests
 				ProgramWindow.Call(pick, "lnkScan_Click", null, null);
 			});
 			Panel3Scan scan = (Panel3Scan)w.VisiblePanel;
-			int completed = w.Dialogs.FindAll(d => d.StartsWith("Scan Completed")).Count;
+			int completed = CompletedScans(w);
 			w.Run(delegate { ToolBarItem(scan, 0).PerformClick(); });
-			Assert.True(w.WaitFor(() => w.Dialogs.FindAll(d => d.StartsWith("Scan Completed")).Count > completed));
+			Assert.True(w.WaitFor(() => CompletedScans(w) > completed));
 			Dictionary<string, ScanObjectRow> rows = new Dictionary<string, ScanObjectRow>();
 			foreach (ScanObjectRow row in ((ScanGrid)ProgramWindow.Get(scan, "grid")).DataRows)
 			{
 				rows[row.ScanObject.Name] = row;
 			}
 			return rows;
+		}
+
+		private static int CompletedScans(ProgramWindow w)
+		{
+			return w.Dialogs.FindAll(d => d.StartsWith("Scan Completed")).Count;
 		}
 
 		internal static ToolStripItem ToolBarItem(Panel3Scan scan, int index)
@@ -350,11 +355,11 @@ namespace ActiveDirectoryJanitor.Tests
 					// Retried with pauses, the unanswering DC keeps the scan running long enough to stop it.
 					SettingsManager.DcRetryCount = 3;
 					Panel3Scan scan = (Panel3Scan)w.VisiblePanel;
-					int completed = w.Dialogs.FindAll(d => d.StartsWith("Scan Completed")).Count;
+					int completed = CompletedScans(w);
 					w.Run(delegate { ToolBarItem(scan, 0).PerformClick(); });
 					Assert.Equal("Stop &Scanning", w.Run(() => ToolBarItem(scan, 0).Text));
 					w.Run(delegate { ToolBarItem(scan, 0).PerformClick(); });
-					Assert.True(w.WaitFor(() => w.Dialogs.FindAll(d => d.StartsWith("Scan Completed")).Count > completed));
+					Assert.True(w.WaitFor(() => CompletedScans(w) > completed));
 					foreach (ScanObjectRow row in ((ScanGrid)ProgramWindow.Get(scan, "grid")).DataRows)
 					{
 						Assert.Equal(ScanningState.Aborted, row.State);
