@@ -1,7 +1,6 @@
 using System.Security.Principal;
 using System.Xml;
 using DalnoVik.GroupPolicy.Targets;
-using DalnoVik.Validation;
 
 namespace DalnoVik.GroupPolicy.Targets
 {

@@ -2,7 +2,6 @@ using System.Security.Principal;
 using System.Xml;
 
 
-using DalnoVik.Validation;
 using DalnoVik.Net.ActiveDirectory;
 
 namespace DalnoVik.GroupPolicy.Targets
