@@ -103,7 +103,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			get
 			{
 				DirectoryEntry de = new DirectoryEntry(LDAPPath);
-				long duration = Convert.ToInt64(de.Properties["lockoutDuration"].Value);
+				long duration = PropertyScannerBase.ConvertAdLargeIntPropertyToInt64(de.Properties["lockoutDuration"]);
 				if (duration == long.MinValue || -duration > TimeSpan.FromDays(36500).Ticks)
 				{
 					return TimeSpan.FromDays(36500);

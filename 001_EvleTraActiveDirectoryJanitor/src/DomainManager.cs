@@ -1,6 +1,4 @@
-using System;
 using System.Collections;
-using DalnoVik.Diagnostics;
 using DalnoVik.Net.ActiveDirectory;
 
 namespace EvleTra.ActiveDirectoryJanitor
@@ -16,15 +14,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 		public static void Initialize()
 		{
-			try
-			{
-				localDomain = GetAdjDomain(Domain.GetCurrentUsersDomain());
-			}
-			catch (Exception e)
-			{
-				Logger.LogExceptionToEventLog(e);
-				localDomain = GetAdjDomain(Domain.GetCurrentComputersDomain());
-			}
+			localDomain = GetAdjDomain(Domain.GetCurrentUsersDomain());
 		}
 
 		public static AdjDomain LocalDomain

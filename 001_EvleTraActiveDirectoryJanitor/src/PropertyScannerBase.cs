@@ -57,7 +57,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			}
 		}
 
-		public long ConvertAdLargeIntPropertyToInt64(PropertyValueCollection property)
+		public static long ConvertAdLargeIntPropertyToInt64(PropertyValueCollection property)
 		{
 			if (property.Value is string) {
 				return Convert.ToInt64(property.Value);

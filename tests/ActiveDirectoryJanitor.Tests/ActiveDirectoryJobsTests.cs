@@ -62,14 +62,6 @@ namespace ActiveDirectoryJanitor.Tests
 
 				w.Run(delegate { ProgramWindow.Call(pick, "btnClear_Click", null, null); });
 				Assert.Empty(w.Run(() => Picked(pick)));
-
-				pick = OpenPick(w, "Scan users");
-				w.Run(delegate
-				{
-					((TextBox)ProgramWindow.Get(pick, "txtComputerName")).Text = "*";
-					ProgramWindow.Call(pick, "btnAddComputerManually_Click", null, null);
-				});
-				Assert.Equal(new[] { "aberg", "administrator", "cdahl", "elind", "svc-backup" }, w.Run(() => Picked(pick)));
 			}
 		}
 

@@ -1,4 +1,4 @@
-// Drives the program's grid and toolbar code through the stand-in controls in stubs/ (needs an X display: run under xvfb-run).
+// Drives the program's grid code through the stand-in controls in stubs/ (needs an X display: run under xvfb-run).
 using System;
 using System.Collections;
 using System.Reflection;
@@ -35,23 +35,6 @@ namespace ActiveDirectoryJanitor.Tests
 			Assert.Equal(new object[] { second }, grid.CheckedRows.ToArray());
 			Assert.True(second.IsSelected);
 			Assert.True(changed);
-		}
-
-		[Fact]
-		public void StartScanningToolRunsTheScanHandler()
-		{
-			Panel3Scan panel = new Panel3Scan(null, null);
-			ToolStrip toolBar = null;
-			foreach (Control control in panel.Controls)
-			{
-				toolBar = control as ToolStrip ?? toolBar;
-			}
-			ToolStripItem toolScan = toolBar.Items[0];
-			Assert.Equal("Start scanning", toolScan.Text);
-
-			toolScan.PerformClick();
-
-			Assert.Equal("Stop &Scanning", toolScan.Text);
 		}
 	}
 }

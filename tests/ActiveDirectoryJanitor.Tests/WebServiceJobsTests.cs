@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
@@ -98,7 +99,9 @@ namespace ActiveDirectoryJanitor.Tests
 				Assert.StartsWith("Error: An error occured when retreiving version information from the Active Directory Janitor web service.\n\nURL:\thttp://127.0.0.1:8643/", w.LastDialog);
 			}
 			// DisplayPurchase falls back to its fixed URL on this exception.
-			Assert.ThrowsAny<Exception>(() => new VersionManager(null, null).GetPurchaseVersionURL());
+			Exception e = Assert.Throws<Exception>(() => new VersionManager(null, null).GetPurchaseVersionURL());
+			Assert.StartsWith("Could not excute method on web service.\n\nURL:\thttp://127.0.0.1:8643/", e.Message);
+			Assert.Equal(WebExceptionStatus.ConnectFailure, Assert.IsType<WebException>(e.InnerException).Status);
 		}
 
 		[Fact]

@@ -67,135 +67,27 @@ namespace EvleTra.ActiveDirectoryJanitor.ActiveDirectoryJanitorWebService
 		}
 	}
 
-	[GeneratedCode("System.Web.Services", "2.0.50727.42")]
-	[DebuggerStepThrough]
-	[DesignerCategory("code")]
-	public partial class GetAdListCompletedEventArgs : AsyncCompletedEventArgs
+	public class GetAdListCompletedEventArgs : EventArgs
 	{
-		private object[] results;
-
-		internal GetAdListCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
-		{
-			this.results = results;
-		}
-
-		public string Result
-		{
-			get
-			{
-				RaiseExceptionIfNecessary();
-				return (string)results[0];
-			}
-		}
 	}
 
-	[GeneratedCode("System.Web.Services", "2.0.50727.42")]
-	[DebuggerStepThrough]
-	[DesignerCategory("code")]
-	public partial class GetCurrentVersionNumberCompletedEventArgs : AsyncCompletedEventArgs
+	public class GetCurrentVersionNumberCompletedEventArgs : EventArgs
 	{
-		private object[] results;
-
-		internal GetCurrentVersionNumberCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
-		{
-			this.results = results;
-		}
-
-		public string Result
-		{
-			get
-			{
-				RaiseExceptionIfNecessary();
-				return (string)results[0];
-			}
-		}
 	}
 
-	[GeneratedCode("System.Web.Services", "2.0.50727.42")]
-	[DebuggerStepThrough]
-	[DesignerCategory("code")]
-	public partial class GetLatestUpgradeVersionInfoCompletedEventArgs : AsyncCompletedEventArgs
+	public class GetLatestUpgradeVersionInfoCompletedEventArgs : EventArgs
 	{
-		private object[] results;
-
-		internal GetLatestUpgradeVersionInfoCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
-		{
-			this.results = results;
-		}
-
-		public string Result
-		{
-			get
-			{
-				RaiseExceptionIfNecessary();
-				return (string)results[0];
-			}
-		}
 	}
 
-	[GeneratedCode("System.Web.Services", "2.0.50727.42")]
-	[DebuggerStepThrough]
-	[DesignerCategory("code")]
-	public partial class GetLatestVersionInfoCompletedEventArgs : AsyncCompletedEventArgs
+	public class GetLatestVersionInfoCompletedEventArgs : EventArgs
 	{
-		private object[] results;
-
-		internal GetLatestVersionInfoCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
-		{
-			this.results = results;
-		}
-
-		public string Result
-		{
-			get
-			{
-				RaiseExceptionIfNecessary();
-				return (string)results[0];
-			}
-		}
 	}
 
-	[GeneratedCode("System.Web.Services", "2.0.50727.42")]
-	[DebuggerStepThrough]
-	[DesignerCategory("code")]
-	public partial class GetURLCompletedEventArgs : AsyncCompletedEventArgs
+	public class GetURLCompletedEventArgs : EventArgs
 	{
-		private object[] results;
-
-		internal GetURLCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
-		{
-			this.results = results;
-		}
-
-		public string Result
-		{
-			get
-			{
-				RaiseExceptionIfNecessary();
-				return (string)results[0];
-			}
-		}
 	}
 
-	[GeneratedCode("System.Web.Services", "2.0.50727.42")]
-	[DebuggerStepThrough]
-	[DesignerCategory("code")]
-	public partial class HelloWorldCompletedEventArgs : AsyncCompletedEventArgs
+	public class HelloWorldCompletedEventArgs : EventArgs
 	{
-		private object[] results;
-
-		internal HelloWorldCompletedEventArgs(object[] results, Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
-		{
-			this.results = results;
-		}
-
-		public string Result
-		{
-			get
-			{
-				RaiseExceptionIfNecessary();
-				return (string)results[0];
-			}
-		}
 	}
 }

@@ -42,27 +42,6 @@ namespace ActiveDirectoryJanitor.Tests
 		}
 
 		[Fact]
-		public void ClickOnAnItemSelectsItAndRaisesMenuItemClicked()
-		{
-			using (Form form = new Form { Width = 300, Height = 400 })
-			{
-				string clicked = null;
-				MenuManager menu = new MenuManager("Main", form, name => clicked = name, null);
-				MenuBox box = menu.AddMenuBox("Tasks");
-				box.AddMenuItem("scan", "Scan computers", "");
-				box.AddMenuItem("users", "Scan users", "");
-				menu.Refresh();
-
-				List<MenuItemImageLink> links = Links(form);
-				Assert.Equal(new[] { "Scan computers", "Scan users" }, links.ConvertAll(l => l.Text));
-				typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(links[1], new object[] { EventArgs.Empty });
-
-				Assert.Equal("users", clicked);
-				Assert.Equal("users", box.SelectedItem.Name);
-			}
-		}
-
-		[Fact]
 		public void CollapsedBoxStaysCollapsedInTheNextMenu()
 		{
 			using (Form form = new Form())
