@@ -87,7 +87,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 		void timSwitchAd_Elapsed(object sender, ElapsedEventArgs e)
 		{
-			DisplayNextAd();
+			frmMain.Invoke(new MethodInvoker(DisplayNextAd));
 		}
 
 		void DisplayNextAd()
