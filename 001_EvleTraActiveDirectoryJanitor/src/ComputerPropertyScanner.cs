@@ -219,6 +219,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 		                    {
 		                        ping.pingTime = DalnoVik.Net.Icmp.Icmp.Echo( ipa, 255, 5000 );
 		                        ping.online = true;
+		                        break;
 		                    }
 		                    catch (System.Net.Sockets.SocketException err)
 		                    {
@@ -437,12 +438,13 @@ namespace EvleTra.ActiveDirectoryJanitor
                         if ( DNSHostName != "")
                         {
                             Microsoft.Win32.RegistryKey key = null;
+                            Microsoft.Win32.RegistryKey baseKey = null;
                             try
                             {
-                                key = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, DNSHostName);
-                                if ( key != null )
+                                baseKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, DNSHostName);
+                                if ( baseKey != null )
                                 {
-                                    key = key.OpenSubKey( "Software\\Microsoft\\MSMQ\\Parameters\\MachineCache" );
+                                    key = baseKey.OpenSubKey( "Software\\Microsoft\\MSMQ\\Parameters\\MachineCache" );
                                     if ( key != null )
                                     {
                                         ret = key.GetValue("MQISServer", "No values found").ToString();
@@ -455,6 +457,10 @@ namespace EvleTra.ActiveDirectoryJanitor
                             }
                             finally
                             {
+                                if ( baseKey != null )
+                                {
+                                    baseKey.Close();
+                                }
                                 if ( key != null ) 
                                 { 
                                     key.Close(); 
@@ -572,6 +578,9 @@ namespace EvleTra.ActiveDirectoryJanitor
                 finally
                 {
                     this.distributedValuesLoaded = true;
+
+                    if ( dcScanEntry != null )
+                        dcScanEntry.Dispose();
 
                     if ( success )
                         dc.IncrementSuccess();
