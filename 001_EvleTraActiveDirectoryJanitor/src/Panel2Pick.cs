@@ -772,7 +772,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 		{
 			if (ouBrowser.SelectedContainer != null)
 			{
-				this.pnlPick3.Cursor = Cursors.WaitCursor;
+				this.pnlPick2.Cursor = Cursors.WaitCursor;
 				this.ouBrowser.Cursor = Cursors.WaitCursor;
 				this.btnAddFromAD.Cursor = Cursors.WaitCursor;
 
@@ -786,7 +786,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 				}
 				finally
 				{
-					this.pnlPick3.Cursor = Cursors.Default;
+					this.pnlPick2.Cursor = Cursors.Default;
 					this.ouBrowser.Cursor = Cursors.Default;
 					this.btnAddFromAD.Cursor = Cursors.Default;
 				}
@@ -885,8 +885,14 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 		private void StartAddObjectsFromFile()
 		{
-			string filename = this.txtFileName.Text.Trim();
-			Program.CurrentScanOperation.AddObjectsFromFile(filename, chkExcludeFirstLine.Checked, lsvSelectedComputers, new OnFileImportCompleted(FileImported), progFileImport);
+			string filename = null;
+			bool excludeFirstLine = false;
+			this.Invoke(new MethodInvoker(delegate
+			{
+				filename = this.txtFileName.Text.Trim();
+				excludeFirstLine = chkExcludeFirstLine.Checked;
+			}));
+			Program.CurrentScanOperation.AddObjectsFromFile(filename, excludeFirstLine, lsvSelectedComputers, new OnFileImportCompleted(FileImported), progFileImport);
 		}
 
 		private void btnRemoveComputerFromSelection_Click(object sender, System.EventArgs e)
