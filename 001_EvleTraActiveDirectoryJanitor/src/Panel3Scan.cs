@@ -572,18 +572,19 @@ namespace EvleTra.ActiveDirectoryJanitor
 		/// <summary>
 		/// Any existing file is deleted and then opened for append, so each export starts from an
 		/// empty file. Columns 0 and 1 are left out of both the header and the rows. Errors while
-		/// writing, though not from the delete or the open, are shown in a dialog, and the writer
-		/// is closed either way.
+		/// writing, deleting or opening are shown in a dialog, and the writer is closed if it was
+		/// opened.
 		/// </summary>
 		private void ExportCheckedObjects()
 		{
 			if (this.dlgSave.ShowDialog(this) == DialogResult.OK)
 			{
 				this.Cursor = Cursors.WaitCursor;
-				File.Delete(this.dlgSave.FileName);
-				StreamWriter sw = new StreamWriter(this.dlgSave.FileName, true, Encoding.Unicode);
+				StreamWriter sw = null;
 				try
 				{
+					File.Delete(this.dlgSave.FileName);
+					sw = new StreamWriter(this.dlgSave.FileName, true, Encoding.Unicode);
 					StringBuilder line = new StringBuilder();
 
 
@@ -630,7 +631,10 @@ namespace EvleTra.ActiveDirectoryJanitor
 				}
 				finally
 				{
-					sw.Close();
+					if (sw != null)
+					{
+						sw.Close();
+					}
 					this.Cursor = Cursors.Default;
 				}
 			}
@@ -746,6 +750,15 @@ namespace EvleTra.ActiveDirectoryJanitor
 			catch (Exception err)
 			{
 				ErrorDialog.DisplayError(this, err, "An error occured when starting or stopping the scanning operations.");
+				if (!scanManager.IsScanning)
+				{
+					toolScan.Text = "Start &Scanning";
+					toolScan.ImageIndex = 0;
+					toolScan.Enabled = true;
+					this.grid.Sortable = true;
+					this.imageLink1.Enabled = true;
+					this.UpdateOperationButtonsState();
+				}
 			}
 		}
 
