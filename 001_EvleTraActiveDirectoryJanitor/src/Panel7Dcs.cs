@@ -303,7 +303,7 @@ namespace EvleTra.ActiveDirectoryJanitor
             {
                 foreach ( AdjDomain domain in DomainManager.Domains )
                 {
-                    if ( domain.DcsLoaded )
+                    if ( domain.DcsLoaded && !domain.ResetNewDcValues )
                     {
                         foreach (AdjDomainController dc in domain.DomainControllers)
                         {
