@@ -225,6 +225,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 			foreach (DataCell cell in ((CellRow)DataRowTemplate).Cells)
 			{
+				cell.MouseUp -= new System.Windows.Forms.MouseEventHandler(DataRowTemplate_MouseUp);
 				cell.MouseUp += new System.Windows.Forms.MouseEventHandler(DataRowTemplate_MouseUp);
 			}
 			if (this.FixedHeaderRows.Count > 0)
@@ -235,6 +236,8 @@ namespace EvleTra.ActiveDirectoryJanitor
 				ColumnManagerRow managerRow = (ColumnManagerRow)this.FixedHeaderRows[0];
 				foreach (ColumnManagerCell cell in managerRow.Cells)
 				{
+					cell.MouseEnter -= handlerEnter;
+					cell.MouseLeave -= handlerLeave;
 					cell.MouseEnter += handlerEnter;
 					cell.MouseLeave += handlerLeave;
 				}
