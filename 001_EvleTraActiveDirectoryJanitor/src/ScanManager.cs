@@ -106,6 +106,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 				Tracer.Log("Scanning completed");
 				this.isScanning = false;
 				this.semaphore.close();
+				this.semaphore = null;
 				this.scanTime = DateTime.Now - this.scanStartTime;
 				
 				Tracer.Log("Performing GC.Collect()");
@@ -163,6 +164,11 @@ namespace EvleTra.ActiveDirectoryJanitor
 				threadToJoin.Join();				
 
 
+			if(this.semaphore != null)
+			{
+				this.semaphore.close();
+				this.semaphore = null;
+			}
 			this.isScanning = false;
 			this.scanTime = DateTime.Now - this.scanStartTime;
 			this.onScanCompletedForm.Invoke();
@@ -196,6 +202,18 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 		public void StartScanning()
 		{
+			if(this.listNeedsToBeCleared)
+			{		
+				ArrayList computers = new ArrayList(this.grid.DataRows.Count);
+				foreach(ScanObjectRow row in this.grid.DataRows)
+				{
+					computers.Add(row.ScanObject);
+				}
+				this.AddComputersToList(computers);
+			}
+			
+			this.listNeedsToBeCleared = true;
+
 			scanThread = new Thread(new ThreadStart(this.InnerStartScanning));
 			scanThread.Name = "Scanning";
 			scanThread.Start();
@@ -208,18 +226,6 @@ namespace EvleTra.ActiveDirectoryJanitor
 				
 
 				this.scanStartTime = DateTime.Now;
-
-				if(this.listNeedsToBeCleared)
-				{		
-					ArrayList computers = new ArrayList(this.grid.DataRows.Count);
-					foreach(ScanObjectRow row in this.grid.DataRows)
-					{
-						computers.Add(row.ScanObject);
-					}
-					this.AddComputersToList(computers);
-				}
-				
-				this.listNeedsToBeCleared = true;
 
 				// Start scanning
 
