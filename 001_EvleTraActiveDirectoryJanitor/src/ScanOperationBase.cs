@@ -67,7 +67,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			// Set common images
 			using(Stream s = Assembly.GetExecutingAssembly().GetManifestResourceStream("EvleTra.ActiveDirectoryJanitor.Images.search.png"))
 			{
-				searchImage = new Bitmap(s);
+				using(Bitmap tmp = new Bitmap(s)) searchImage = new Bitmap(tmp);
 			}
 
 			// Initialize the scan properties
@@ -420,6 +420,11 @@ namespace EvleTra.ActiveDirectoryJanitor
 
         private void ObjectImported(AdObjectName obj, ListView lsvSelected, OnFileImportCompleted onFileImportCompleted, ProgressBar progFileImport)
         {
+            if (lsvSelected.InvokeRequired)
+            {
+                lsvSelected.BeginInvoke(new OnObjectImported(ObjectImported), new object[] { obj, lsvSelected, onFileImportCompleted, progFileImport });
+                return;
+            }
             SelectionIsDirty = true;
              lock (this)
             {
@@ -441,11 +446,11 @@ namespace EvleTra.ActiveDirectoryJanitor
                         obj = null;
                     }
                 }
+                currentImportCurrentCount++;
             }
 
 
             progFileImport.Increment(1);
-            currentImportCurrentCount++;
 
 			string singular, plural;
 			singular = Program.CurrentScanOperation.GetUserMessage(UserMessages.ObjectName);
@@ -501,6 +506,8 @@ namespace EvleTra.ActiveDirectoryJanitor
             int count = 0;
             if (objects != null)
             {
+                lock (this)
+                {
                 foreach (AdObjectName ador in objects)
                 {
                     if (!scanObjects.ContainsKey(ador.LdapPath.ToLower()))
@@ -510,6 +517,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                         scanObjects.Add(ador.LdapPath.ToLower(), "");
                         count++;
                     }
+                }
                 }
             }
 
