@@ -87,6 +87,8 @@ namespace EvleTra.ActiveDirectoryJanitor
 
                     e.Graphics.FillRectangles(brush, parts);
                 }
+
+                brush.Dispose();
             }
 
             return true;
