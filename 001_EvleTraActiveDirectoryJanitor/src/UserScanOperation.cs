@@ -23,15 +23,15 @@ namespace EvleTra.ActiveDirectoryJanitor
 		{
 			using(Stream st = Assembly.GetExecutingAssembly().GetManifestResourceStream("EvleTra.ActiveDirectoryJanitor.Images.user1.png"))
 			{
-				this.objectImage = new Bitmap(st);
+				using(Bitmap tmp = new Bitmap(st)) this.objectImage = new Bitmap(tmp);
 			}
 			using(Stream st = Assembly.GetExecutingAssembly().GetManifestResourceStream("EvleTra.ActiveDirectoryJanitor.Images.user1Gray.png"))
 			{
-				this.objectImageDisabled = new Bitmap(st);
+				using(Bitmap tmp = new Bitmap(st)) this.objectImageDisabled = new Bitmap(tmp);
 			}
 			using(Stream st = Assembly.GetExecutingAssembly().GetManifestResourceStream("EvleTra.ActiveDirectoryJanitor.Images.user1Crossed.png"))
 			{
-				this.objectImageAborted = new Bitmap(st);
+				using(Bitmap tmp = new Bitmap(st)) this.objectImageAborted = new Bitmap(tmp);
 			}
 
 			AddAction(new DisableAction());
