@@ -96,7 +96,7 @@ namespace DalnoVik.GroupPolicy.Targets
             StringBuilder sb = new StringBuilder(nLength);
             int nResult = GetComputerNameEx((int)ComputerNameFormat.ComputerNameNetBIOS, sb, ref nLength);
             if (nResult == 0)
-                throw new Win32Exception(nResult);
+                throw new Win32Exception(Marshal.GetLastWin32Error());
 
             Tracer.LogExit();
 
@@ -117,7 +117,7 @@ namespace DalnoVik.GroupPolicy.Targets
             StringBuilder sb = new StringBuilder(nLength);
             int nResult = GetComputerNameEx((int)ComputerNameFormat.ComputerNameDnsFullyQualified, sb, ref nLength);
             if (nResult == 0)
-                throw new Win32Exception(nResult);
+                throw new Win32Exception(Marshal.GetLastWin32Error());
 
             Tracer.LogExit();
 
