@@ -70,6 +70,12 @@ namespace DalnoVik.GroupPolicy.Targets
 
 						// Check if this version matches
 						string[] versions = FileVersion.Split('.');
+						if(versions.Length < 4)
+						{
+							string[] padded = new string[] { "*", "*", "*", "*" };
+							Array.Copy(versions, padded, versions.Length);
+							versions = padded;
+						}
 						if((fvi.FileMajorPart.ToString() == versions[0] || versions[0] == "*") &&
 							(fvi.FileMinorPart.ToString() == versions[1] || versions[1] == "*"))
 						{
