@@ -53,7 +53,9 @@ namespace DalnoVik.GroupPolicy.Targets
 					{
 						Tracer.Log(userName + " could NOT be verified as a member of " + Name + " through the Access Token");
 					}
-					if (WindowsIdentity.GetCurrent().IsSystem)
+					bool isSystem;
+					using (WindowsIdentity currentUser = WindowsIdentity.GetCurrent()) isSystem = currentUser.IsSystem;
+					if (isSystem)
 					{
 						if (Tracer.Enabled)
 						{
@@ -111,6 +113,8 @@ namespace DalnoVik.GroupPolicy.Targets
 			if (ConvertStringSidToSid(stringSid, out pSid) != 0)
 			{
 				WindowsIdentity currentUser = WindowsIdentity.GetCurrent();
+				try
+				{
 
 				if (Tracer.Enabled)
 				{
@@ -149,7 +153,12 @@ namespace DalnoVik.GroupPolicy.Targets
 					Tracer.Log("Result from CheckTokenMembership is '{0}', isMember is '{1}'.", cthResult.ToString(), isMember.ToString());
 				}
 
-				Marshal.FreeHGlobal(pSid);
+				}
+				finally
+				{
+					currentUser.Dispose();
+					Marshal.FreeHGlobal(pSid);
+				}
 			}
 			else
 			{
@@ -189,6 +198,8 @@ namespace DalnoVik.GroupPolicy.Targets
 			}
 
 			System.DirectoryServices.DirectoryEntry computerObject = new System.DirectoryServices.DirectoryEntry("LDAP://" + objectPath);
+			try
+			{
 
 			string[] propertiesToRefresh = new string[] {"TokenGroups"};
 			computerObject.RefreshCache(propertiesToRefresh);
@@ -216,6 +227,11 @@ namespace DalnoVik.GroupPolicy.Targets
 					foundGroup = true;
 					break;
 				}
+			}
+			}
+			finally
+			{
+				computerObject.Dispose();
 			}
 			Tracer.LogExit();
 			return foundGroup;
