@@ -90,7 +90,7 @@ namespace DalnoVik.GroupPolicy.Targets
 			Diagnostics.Tracer.LogEntrance();
 			CultureInfo retVal = null;
 
-			if (!user.IsSystem)
+			if (user != null && !user.IsSystem)
 			{
 				if (Diagnostics.Tracer.Enabled)
 					Diagnostics.Tracer.Log("This is a user named '{0}' and not SYSTEM, the user profile will be loaded to access HKCU.", user.Name);
@@ -105,7 +105,9 @@ namespace DalnoVik.GroupPolicy.Targets
 					if (Diagnostics.Tracer.Enabled)
 						Diagnostics.Tracer.Log("The user profile is loaded.");
 
-					string localeIdHex = hkcuKey.OpenSubKey(@"Control Panel\International").GetValue("Locale").ToString();
+					string localeIdHex;
+					using (RegistryKey intlKey = hkcuKey.OpenSubKey(@"Control Panel\International"))
+						localeIdHex = intlKey.GetValue("Locale").ToString();
 
 					if (Diagnostics.Tracer.Enabled)
 						Diagnostics.Tracer.Log("The ID of the users locale is '{0}'.", localeIdHex);
