@@ -66,11 +66,11 @@ namespace DalnoVik.GroupPolicy.Targets
 
 		public override string ToString()
 		{
-			if (MinimumAmountRam>=0 && MaximumAmountRam<int.MaxValue)
+			if (MinimumAmountRam>=0 && MaximumAmountRam>=0 && MaximumAmountRam<int.MaxValue)
 				return MinimumAmountRam.ToString() + " Mb - " + MaximumAmountRam + " Mb";
 			if (MinimumAmountRam>0)
 				return "> " + MinimumAmountRam.ToString() + " Mb";
-			if (MaximumAmountRam<int.MaxValue)
+			if (MaximumAmountRam>=0 && MaximumAmountRam<int.MaxValue)
 				return "< " + MaximumAmountRam + " Mb";
 			return "";
 		}
