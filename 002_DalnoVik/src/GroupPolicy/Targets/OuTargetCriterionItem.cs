@@ -95,7 +95,13 @@ namespace DalnoVik.GroupPolicy.Targets
                 ObjectAdPath = ObjectAdPath.Trim().ToLower();
 
                 //Get index to , to split the ldap path in ou and user/computer part
-                int IndexOf_ = ObjectAdPath.IndexOf(',');
+                //Skip escaped characters so a comma inside the object name is not taken as the seperator
+                int IndexOf_ = -1;
+                for (int i = 0; i < ObjectAdPath.Length; i++)
+                {
+                    if (ObjectAdPath[i] == '\\') i++;
+                    else if (ObjectAdPath[i] == ',') { IndexOf_ = i; break; }
+                }
 
                 //Make sure we could find the seperator
                 if (IndexOf_ == -1)
