@@ -121,7 +121,7 @@ namespace DalnoVik.GroupPolicy.Targets
 
 		private string SpeedToString()
 		{
-			if (MinimumSpeed > 0 && MaximumSpeed < int.MaxValue)
+			if (MinimumSpeed > 0 && MaximumSpeed > -1 && MaximumSpeed < int.MaxValue)
 			{
 				return MinimumSpeed.ToString() + " MHz - " + MaximumSpeed + " MHz";
 			}
@@ -129,7 +129,7 @@ namespace DalnoVik.GroupPolicy.Targets
 			{
 				return "> " + MinimumSpeed.ToString() + " MHz";
 			}
-			else if (MaximumSpeed < int.MaxValue)
+			else if (MaximumSpeed > -1 && MaximumSpeed < int.MaxValue)
 			{
 				return "< " + MaximumSpeed + " MHz";
 			}
