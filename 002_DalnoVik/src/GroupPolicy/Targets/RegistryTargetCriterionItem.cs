@@ -36,7 +36,7 @@ namespace DalnoVik.GroupPolicy.Targets
 						root = Microsoft.Win32.Registry.ClassesRoot;
 						break;
 					case "HKEY_CURRENT_USER":
-						if (user.IsSystem  == false)
+						if (user != null && user.IsSystem  == false)
 						{
 							if (Tracer.Enabled)
 								Tracer.Log("This is a user Registry Key that is queried, it will be loaded.");
