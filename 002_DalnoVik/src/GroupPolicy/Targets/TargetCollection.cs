@@ -81,6 +81,8 @@ namespace DalnoVik.GroupPolicy.Targets
 					{
 						found = true;
 						this.InnerList[i] = value;
+						if (this.OnTargetsChanged != null)
+							this.OnTargetsChanged(this,new TargetChangedEventArgs(value));
 						break;
 					}
 				}
