@@ -26,13 +26,17 @@ namespace DalnoVik.GroupPolicy.Targets
 			WindowsImpersonationContext impersonated = ImpersonateUser(user);
 			try
 			{
-				ManagementObjectSearcher wmiSearcher = new ManagementObjectSearcher(Wql);
-				if (Tracer.Enabled)
-					Tracer.Log("Query prepared.");
-				ManagementObjectCollection wmiCollection = wmiSearcher.Get();
-				if (Tracer.Enabled)
-					Tracer.Log("WMI searched.");
-				numberOfInstances = wmiCollection.Count;
+				using (ManagementObjectSearcher wmiSearcher = new ManagementObjectSearcher(Wql))
+				{
+					if (Tracer.Enabled)
+						Tracer.Log("Query prepared.");
+					using (ManagementObjectCollection wmiCollection = wmiSearcher.Get())
+					{
+						if (Tracer.Enabled)
+							Tracer.Log("WMI searched.");
+						numberOfInstances = wmiCollection.Count;
+					}
+				}
 				if (Tracer.Enabled)
 					Tracer.Log("Number of instances found: '{0}'.", numberOfInstances.ToString());
 				Tracer.LogExit();
