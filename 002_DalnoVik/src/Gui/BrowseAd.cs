@@ -104,6 +104,22 @@ namespace DalnoVik.Gui
 							cboDomains.SelectedIndex = 0;
 					}
 				}
+				else
+				{
+					if (cboDomains.Items.Count==0)
+					{
+						foreach (Domain trustedDomain in Domain.GetAllTrustedDomains())
+							cboDomains.Items.Add(new Domain(trustedDomain.LDAPPath, trustedDomain.Name));
+					}
+					foreach (Domain listedDomain in cboDomains.Items)
+					{
+						if (listedDomain.Name.ToLower()==domainName.ToLower())
+						{
+							cboDomains.SelectedItem = listedDomain;
+							break;
+						}
+					}
+				}
 			}
 			catch(Exception ex)
 			{
