@@ -239,10 +239,10 @@ namespace DalnoVik.Gui
                     }
                     sb.AppendFormat(" FROM {0}", wmiClass);
 
-                    ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, sb.ToString());
-                    ManagementObjectCollection results = searcher.Get();
-
+                    using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, sb.ToString()))
+                    using (ManagementObjectCollection results = searcher.Get())
                     foreach(ManagementObject mo in results)
+                    using (mo)
                     {
                         ListViewItem lvi = null;
 
