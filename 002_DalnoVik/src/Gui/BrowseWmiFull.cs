@@ -365,6 +365,11 @@ namespace DalnoVik.Gui
 					}
 				}
 					
+				catch (Exception ex)
+				{
+					ErrorDialog.DisplayError(this, ex, "Could not load the instances of the selected class.");
+				}
+
 				finally
 				{
 					treWmiClasses.Cursor = Cursors.Default;
