@@ -254,7 +254,10 @@ namespace DalnoVik.Gui
 				{
 					if (panel != null)
 					{
-						panel.Controls.Clear();
+						while (panel.Controls.Count > 0)
+						{
+							panel.Controls[0].Dispose();
+						}
 					}
 					else
 					{
@@ -611,6 +614,7 @@ namespace DalnoVik.Gui
 			label.ForeColor = ThemeManager.CurrentTheme.Dark;
 			Font f = new Font(c.Font.FontFamily, MenuManager.HeaderFontSize, FontStyle.Bold);
 			label.Font = f;
+			label.Disposed += new EventHandler(LabelDisposed);
 
 			headerContainer.Controls.Add(label);
 
@@ -639,6 +643,14 @@ namespace DalnoVik.Gui
 			c.Controls.Add(outerContainer);
 
 			return outerContainer.Height;
+		}
+
+		/// <summary>
+		/// Releases the header font of a disposed label.
+		/// </summary>
+		private void LabelDisposed(object sender, EventArgs e)
+		{
+			((Control)sender).Font.Dispose();
 		}
 
 		/// <summary>
@@ -785,11 +797,15 @@ namespace DalnoVik.Gui
 		{
 			get
 			{
-				return itm.Enabled;
+				return base.Enabled;
 			}
 			set
 			{
-				itm.Enabled = value;
+				base.Enabled = value;
+				if (itm != null)
+				{
+					itm.Enabled = value;
+				}
 			}
 		}
 
@@ -837,6 +853,7 @@ namespace DalnoVik.Gui
 			itm.LinkColor = ThemeManager.CurrentTheme.Dark;
 			itm.Click += menuItemClicked;
 			itm.MenuItem = this;
+			itm.Enabled = base.Enabled;
 			this.Top = itm.Top;
 
 			// Add the help text to the hlpProvider that shows the 
