@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using System.Runtime.InteropServices;
 
 namespace DalnoVik.Gui
 {
@@ -13,9 +14,17 @@ namespace DalnoVik.Gui
 		public DialogBase()
 		{
 			InitializeComponent();
-			this.Icon = System.Drawing.Icon.FromHandle(new Bitmap(16,16).GetHicon());
+			IntPtr hIcon;
+			using (Bitmap bmp = new Bitmap(16,16))
+				hIcon = bmp.GetHicon();
+			using (System.Drawing.Icon tmpIcon = System.Drawing.Icon.FromHandle(hIcon))
+				this.Icon = (System.Drawing.Icon)tmpIcon.Clone();
+			DestroyIcon(hIcon);
 		}
 		#endregion
+
+		[DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr hIcon);
 
 		protected override Theme Theme
 		{
@@ -33,7 +42,7 @@ namespace DalnoVik.Gui
 		public System.Drawing.Icon DialogIcon
 		{
 			get{return dialogIcon;}
-			set{dialogIcon = value;}
+			set{dialogIcon = value; this.pnlIcon.Invalidate();}
 		}
 
 		public bool CancelVisible
@@ -297,9 +306,13 @@ namespace DalnoVik.Gui
 				if (this.lblSubHeader.Visible)
 				{
 					SizeF mySize = new SizeF((float)this.lblHeader.Width, 400);
-					SizeF headerSize = this.lblHeader.CreateGraphics().MeasureString(this.lblHeader.Text, this.lblHeader.Font, mySize);
+					SizeF headerSize;
+					using (Graphics g = this.lblHeader.CreateGraphics())
+						headerSize = g.MeasureString(this.lblHeader.Text, this.lblHeader.Font, mySize);
 					int headerHeight = (int)headerSize.Height;
-					SizeF subHeaderSize = this.lblSubHeader.CreateGraphics().MeasureString(this.lblSubHeader.Text, this.lblSubHeader.Font, mySize);
+					SizeF subHeaderSize;
+					using (Graphics g = this.lblSubHeader.CreateGraphics())
+						subHeaderSize = g.MeasureString(this.lblSubHeader.Text, this.lblSubHeader.Font, mySize);
 					int subHeaderHeight = (int)subHeaderSize.Height;
 					int inBetweenHeight = 12;
 					this.pnlTopOuter.Height = Math.Max(50, 
@@ -313,7 +326,9 @@ namespace DalnoVik.Gui
 				else
 				{
 					SizeF mySize = new SizeF((float)this.lblHeader.Width, 400);
-					SizeF headerSize = this.lblHeader.CreateGraphics().MeasureString(this.lblHeader.Text, this.lblHeader.Font, mySize);
+					SizeF headerSize;
+					using (Graphics g = this.lblHeader.CreateGraphics())
+						headerSize = g.MeasureString(this.lblHeader.Text, this.lblHeader.Font, mySize);
 					int headerHeight = (int)headerSize.Height;
 					this.pnlTopOuter.Height = Math.Max(50, this.pnlTopOuter.DockPadding.Top + this.pnlTopOuter.DockPadding.Bottom + this.pnlTop.DockPadding.Top + this.pnlTop.DockPadding.Bottom + headerHeight);
 					this.lblHeader.Height = this.pnlTopOuter.Height - this.pnlTopOuter.DockPadding.Top - this.pnlTopOuter.DockPadding.Bottom-this.pnlTop.DockPadding.Top - this.pnlTop.DockPadding.Bottom;
