@@ -332,7 +332,6 @@ namespace DalnoVik.Gui
 			base.MinimumSize = new System.Drawing.Size(800, 600);
 			this.Name = "DialogFormBase";
 			base.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
-			this.Click += new System.EventHandler(this.okButton_Click);
 			this.pnlTopOuter.ResumeLayout(false);
 			this.pnlTop.ResumeLayout(false);
 			this.pnlMiddleOuter.ResumeLayout(false);
