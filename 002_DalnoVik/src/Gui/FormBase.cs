@@ -527,6 +527,7 @@ namespace DalnoVik.Gui
 		{
 			if( disposing )
 			{
+				ThemeManager.ThemeChanged -= new ThemeChangedDelegate(ThemeManager_ThemeChanged);
 				if (components != null) 
 				{
 					components.Dispose();
