@@ -32,11 +32,12 @@ namespace DalnoVik.Gui
 				try
 				{
 					Rectangle controlRect = new Rectangle(0, 0, c.Width, c.Height);
-					System.Drawing.Drawing2D.LinearGradientBrush gb =
+					using (System.Drawing.Drawing2D.LinearGradientBrush gb =
 						new System.Drawing.Drawing2D.LinearGradientBrush(
-						controlRect, color1, color2, angle);
-					new Pen(gb);
-					g.FillRectangle(gb, 0, 0, c.Width, c.Height);
+						controlRect, color1, color2, angle))
+					{
+						g.FillRectangle(gb, 0, 0, c.Width, c.Height);
+					}
 				}
 				finally
 				{
