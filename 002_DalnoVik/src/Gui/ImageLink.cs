@@ -303,7 +303,7 @@ namespace DalnoVik.Gui
 			else
 			{
 				lblItem.Top=0;
-				pic.Top=(int)(Math.Floor(-h/2))-1;				
+				pic.Top=Math.Max(0,(int)(Math.Floor(-h/2))-1);
 			}
 			// The control then shrinks or grows so it ends at the label's right edge and is as
 			// tall as the taller element.
