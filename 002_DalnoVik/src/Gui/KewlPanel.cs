@@ -43,6 +43,7 @@ namespace DalnoVik.Gui
             this.Expand();
         }
         private bool collapsable = true;
+        private bool collapsed;
 
         private void header_ImageClicked(object sender, System.EventArgs e)
         {
@@ -68,7 +69,7 @@ namespace DalnoVik.Gui
         {
             get
             {
-                return !pnlClient.Visible;
+                return collapsed;
             }
         }
 
@@ -88,6 +89,7 @@ namespace DalnoVik.Gui
         public void Expand()
         {
             pnlClient.Visible = true;
+            collapsed = false;
             this.Height = fullHeight;
             header.Image = DalnoVik.Properties.Resources.Up;
 
@@ -98,7 +100,8 @@ namespace DalnoVik.Gui
         public void Collapse()
         {
             pnlClient.Visible = false;
-            this.Height = header.Height + pnlBorder.Padding.Top + pnlBorder.Padding.Bottom + header.Padding.Top + header.Padding.Bottom + this.Padding.Top;
+            collapsed = true;
+            this.Height = header.Height + pnlBorder.Padding.Top + pnlBorder.Padding.Bottom + header.Padding.Top + header.Padding.Bottom + this.Padding.Top + this.Padding.Bottom;
             header.Image = DalnoVik.Properties.Resources.Down;
 
             if (collapsStateChanged != null)
