@@ -86,7 +86,7 @@ namespace DalnoVik.Gui
 
 					if(isNumber) 
 					{
-						char c = (char)(int)msg.WParam;
+						char c = (int)keyCode >= (int)Keys.NumPad0 ? (char)('0' + ((int)keyCode - (int)Keys.NumPad0)) : (char)(int)msg.WParam;
 
 						string a = GetValuePreview(c.ToString()); 
 						if(NumberIsOk(a))
@@ -155,7 +155,7 @@ namespace DalnoVik.Gui
 						// check if the data is numeric
 						if(this.IsNumeric(textData)) 
 						{
-							if(!this.NumberIsOk(textData)) 
+							if(!this.NumberIsOk(this.GetValuePreview(textData))) 
 							{
 								this.toolTip.Active = true;     
                                 this.toolTip.Show("The value must be less than " + this.Max.ToString(), this, 0, this.Height, 3000);
@@ -176,6 +176,20 @@ namespace DalnoVik.Gui
                 
 			// send the message to the base class
 			base.WndProc (ref m);
+		}
+
+		/// <summary>
+		/// Releases the resources used by this text box
+		/// </summary>
+		/// <param name="disposing">true to release managed resources</param>
+		protected override void Dispose(bool disposing)
+		{
+			if(disposing && this.toolTip != null)
+			{
+				this.toolTip.Dispose();
+				this.toolTip = null;
+			}
+			base.Dispose(disposing);
 		}
 
 
