@@ -117,5 +117,12 @@ namespace DalnoVik.Gui
         private void ThemeManager_ThemeChanged(Theme newTheme) {
             this.Theme = newTheme;
         }
+
+        protected override void Dispose(bool disposing) {
+            if (disposing) {
+                ThemeManager.ThemeChanged -= new ThemeChangedDelegate(ThemeManager_ThemeChanged);
+            }
+            base.Dispose(disposing);
+        }
     }
 }
