@@ -309,6 +309,10 @@ namespace DalnoVik.Gui
 		/// </summary>
 		protected override void Dispose(bool disposing)
 		{
+			if(disposing)
+			{
+				ThemeManager.ThemeChanged -= new ThemeChangedDelegate(ThemeManager_ThemeChanged);
+			}
 			if(disposing && components != null)
 			{
 				components.Dispose();
