@@ -183,7 +183,7 @@ namespace DalnoVik.Gui
 				pnlBottomOuter.BackColor    = value.Header;
 				pnlBottomInner.BackColor	= value.HeaderLight;
 
-				if (SelectedPage != null)
+				if (pageIndex < pages.Count && SelectedPage != null)
 					SelectedPage.Theme = value;
 			}
 		}
@@ -370,7 +370,7 @@ namespace DalnoVik.Gui
 			if (sender is Label)
 			{
 				Label s = (Label) sender;
-				e.Graphics.DrawString(s.Text, s.Font, new SolidBrush(Color.Maroon), 14f, 14f);
+				e.Graphics.DrawString(s.Text, s.Font, Brushes.Maroon, 14f, 14f);
 			}
 		}
 
