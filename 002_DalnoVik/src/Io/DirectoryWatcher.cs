@@ -131,8 +131,11 @@ namespace DalnoVik.Io
                 };
 
                 // Set up the initial notification.
+                waitHandles[1].SafeWaitHandle.Close();
                 waitHandles[1].SafeWaitHandle = DirectoryWatcher.FindFirstChangeNotification(directory, false,
                 DirectoryWatcher.FileNotifyFilter.FileNotifyChangeFileName);
+                try
+                {
 
                 if (waitHandles[1].SafeWaitHandle.IsInvalid)
                 {
@@ -173,7 +176,16 @@ namespace DalnoVik.Io
                         }
                     }
 
-                    DirectoryWatcher.FindCloseChangeNotification(waitHandles[1].SafeWaitHandle);
+                }
+                }
+                finally
+                {
+                    if (!waitHandles[1].SafeWaitHandle.IsInvalid)
+                    {
+                        DirectoryWatcher.FindCloseChangeNotification(waitHandles[1].SafeWaitHandle);
+                        waitHandles[1].SafeWaitHandle.SetHandleAsInvalid();
+                    }
+                    waitHandles[1].Close();
                 }
             }
             catch (ThreadAbortException ex)
