@@ -108,19 +108,20 @@ namespace DalnoVik.Io
             try
             {
                 fileStream = File.Open(pathToFile, FileMode.Open, FileAccess.Read, FileShare.Read);
-                fileContents = new byte[fileStream.Length];
+                fileContents = new byte[Math.Min(fileStream.Length, 256)];
                 int bytesToLoad;
 
                 if (fileStream.Length > 256)
-                    bytesToLoad = 255;
+                    bytesToLoad = 256;
                 else
-                    bytesToLoad = (int)fileStream.Length - 1;
+                    bytesToLoad = (int)fileStream.Length;
 
                 if (fileStream.Length > 4)
                 {
                     if (Tracer.Enabled)
                         Tracer.Log("Read the file BOM");
                     fileStream.Read(textStart, 0, 4);
+                    fileStream.Seek(0, SeekOrigin.Begin);
                 }
                 else if (Tracer.Enabled)
                     Tracer.Log("The file is to small to contain a BOM");
@@ -168,7 +169,17 @@ namespace DalnoVik.Io
                     stream = System.Text.Encoding.UTF8;
                     foundEncoding = true;
                 }
-                else if (textStart[0] == 0xFF && textStart[1] == 0xFE || textStart[0] == 0x00 && textStart[1] == 0x00 && textStart[2] == 0xFE && textStart[3] == 0xFF)
+                else if (textStart[0] == 0xFF && textStart[1] == 0xFE && textStart[2] == 0x00 && textStart[3] == 0x00)
+                {
+                    stream = System.Text.Encoding.UTF32;
+                    foundEncoding = true;
+                }
+                else if (textStart[0] == 0x00 && textStart[1] == 0x00 && textStart[2] == 0xFE && textStart[3] == 0xFF)
+                {
+                    stream = new System.Text.UTF32Encoding(true, true);
+                    foundEncoding = true;
+                }
+                else if (textStart[0] == 0xFF && textStart[1] == 0xFE)
                 {
                     stream = System.Text.Encoding.Unicode;
                     foundEncoding = true;
