@@ -35,9 +35,11 @@ namespace DalnoVik.Net.ActiveDirectory
 			Tracer.LogEntrance();
 			
 			ArrayList ret = new ArrayList();
+			ArrayList children = new ArrayList();
 			try {
-				DirectoryEntry thisContainer = new DirectoryEntry(LDAPPath);
+				using (DirectoryEntry thisContainer = new DirectoryEntry(LDAPPath))
 				foreach (DirectoryEntry child in thisContainer.Children){
+					children.Add(child);
 					if (child.SchemaClassName == "organizationalUnit"){
 						try{					
 							OU o = new OU(child.Path, child.Properties["Name"][0].ToString(), child.SchemaClassName.ToString(), this);
@@ -53,7 +55,9 @@ namespace DalnoVik.Net.ActiveDirectory
 				Logger.LogExceptionToEventLog(ex);
 				Tracer.LogExit("Rethrowing exception");
 				throw ex;
-			}		
+			} finally {
+				foreach (DirectoryEntry child in children) child.Dispose();
+			}
 			
 			Tracer.LogExit();
 			return ret;
@@ -68,13 +72,14 @@ namespace DalnoVik.Net.ActiveDirectory
 			try {
 				DirectoryEntry thisContainer = new DirectoryEntry(LDAPPath);			
 				
-				DirectorySearcher search = new DirectorySearcher(thisContainer);
+				using (thisContainer)
+				using (DirectorySearcher search = new DirectorySearcher(thisContainer)) {
 				search.PageSize = 1000;
 				search.Filter = "(objectCategory=computer)";
 				if (recursive) search.SearchScope = SearchScope.Subtree;
 				else search.SearchScope = SearchScope.OneLevel;
 				
-				SearchResultCollection src = search.FindAll();
+				using (SearchResultCollection src = search.FindAll()) {
 				AdObjectName ado;
 				string computerName;
 
@@ -89,6 +94,8 @@ namespace DalnoVik.Net.ActiveDirectory
 					
 					ado = new AdObjectName(computerName, comp.Path, this.RootDomain);
 					ret.Add(ado);
+				}
+				}
 				}
 			} catch {
 				Tracer.LogExit("Rethrowing exception");
@@ -108,14 +115,15 @@ namespace DalnoVik.Net.ActiveDirectory
 			try {
 				DirectoryEntry thisContainer = new DirectoryEntry(LDAPPath);
 				
-				DirectorySearcher search = new DirectorySearcher(thisContainer);
+				using (thisContainer)
+				using (DirectorySearcher search = new DirectorySearcher(thisContainer)) {
 				search.PageSize = 1000;
 				search.Filter = "(objectCategory=user)";
 				search.PropertiesToLoad.Add("SAMAccountName");
 				if (recursive) search.SearchScope = SearchScope.Subtree;
 				else search.SearchScope = SearchScope.OneLevel;
 				
-				SearchResultCollection src = search.FindAll();
+				using (SearchResultCollection src = search.FindAll()) {
 				string userName = "";
 				AdObjectName ado;
 
@@ -125,6 +133,8 @@ namespace DalnoVik.Net.ActiveDirectory
 						ado = new AdObjectName(userName, user.Path, this.RootDomain);
 						ret.Add(ado);
 					}
+				}
+				}
 				}
 			} catch {
 				Tracer.LogExit("Rethrowing exception");
