@@ -27,7 +27,7 @@ namespace DalnoVik.Net.ActiveDirectory
 			string theReturnString = null;
 
 
-			DsDomainBrowseInterface.BrowseTo(owner.Handle, out tempString, 1);
+			DsDomainBrowseInterface.BrowseTo(owner.Handle, out tempString, flags);
 
 			theReturnString = tempString;
 
