@@ -96,6 +96,7 @@ namespace DalnoVik.Net.ActiveDirectory {
                         pDTArray = IntPtr.Zero;
                     }
                 } catch (Exception e) {
+                    Domains = null;
                     Logger.LogExceptionToEventLog(e);
                     Tracer.LogExit("Rethrowing exception");
                     throw;
@@ -241,7 +242,7 @@ namespace DalnoVik.Net.ActiveDirectory {
 
         #region GetComputerNameEx
         // Define C# enum that has values corresponding to the flag values in COMPUTER_NAME_FORMAT enum
-        [DllImport("kernel32")]
+        [DllImport("kernel32", SetLastError = true)]
         private static extern int GetComputerNameEx(ComputerNameFormats computerNameFormat, StringBuilder lpNameBuffer, ref int len);
 
         private enum ComputerNameFormats {
@@ -343,8 +344,8 @@ namespace DalnoVik.Net.ActiveDirectory {
             get {
                 DomainModes retVal = DomainModes.Unknown;
 
-                DirectoryEntry rootDSE = new DirectoryEntry("LDAP://rootDSE");
-                DirectoryEntry domain = new DirectoryEntry("LDAP://" + (string)rootDSE.Properties["defaultNamingContext"].Value);
+                DirectoryEntry rootDSE = new DirectoryEntry("LDAP://" + Name + "/rootDSE");
+                DirectoryEntry domain = new DirectoryEntry("LDAP://" + Name + "/" + (string)rootDSE.Properties["defaultNamingContext"].Value);
                 int domainMode;
                 try {
                     domainMode = (int)domain.Properties["msDS-Behavior-Version"][0];
@@ -437,6 +438,9 @@ namespace DalnoVik.Net.ActiveDirectory {
             ds.Filter = "(&(objectCategory=user)(!(userAccountControl:1.2.840.113556.1.4.803:=2)))";
             SearchResultCollection src = ds.FindAll();
             int numberOfUsers = src.Count;
+            src.Dispose();
+            ds.Dispose();
+            de.Dispose();
             Tracer.Log("Search finished, number of users found is '{0}'.", numberOfUsers.ToString());
             Tracer.LogExit();
             return numberOfUsers;
@@ -451,11 +455,11 @@ namespace DalnoVik.Net.ActiveDirectory {
         /// </summary>
         public string PdcEmulatorName {
             get {
-                DirectoryEntry rootDSE = new DirectoryEntry("LDAP://rootDSE");
+                DirectoryEntry rootDSE = new DirectoryEntry("LDAP://" + Name + "/rootDSE");
                 DirectoryEntry domain =
-                    new DirectoryEntry("LDAP://" + (string)rootDSE.Properties["defaultNamingContext"].Value);
+                    new DirectoryEntry("LDAP://" + Name + "/" + (string)rootDSE.Properties["defaultNamingContext"].Value);
 
-                domain = new DirectoryEntry("LDAP://" + (string)domain.Properties["fsmoRoleOwner"].Value);
+                domain = new DirectoryEntry("LDAP://" + Name + "/" + (string)domain.Properties["fsmoRoleOwner"].Value);
                 string val = (string)domain.Parent.Properties["dNSHostName"][0];
 
                 return val;
@@ -467,11 +471,11 @@ namespace DalnoVik.Net.ActiveDirectory {
         /// </summary>
         public string RidMaster {
             get {
-                DirectoryEntry rootDSE = new DirectoryEntry("LDAP://rootDSE");
+                DirectoryEntry rootDSE = new DirectoryEntry("LDAP://" + Name + "/rootDSE");
                 DirectoryEntry rid =
-                    new DirectoryEntry("LDAP://CN=RID Manager$, CN=System," + (string)rootDSE.Properties["defaultNamingContext"].Value);
+                    new DirectoryEntry("LDAP://" + Name + "/CN=RID Manager$, CN=System," + (string)rootDSE.Properties["defaultNamingContext"].Value);
 
-                rid = new DirectoryEntry("LDAP://" + (string)rid.Properties["fsmoRoleOwner"].Value);
+                rid = new DirectoryEntry("LDAP://" + Name + "/" + (string)rid.Properties["fsmoRoleOwner"].Value);
                 string val = (string)rid.Parent.Properties["dNSHostName"][0];
 
                 return val;
@@ -483,12 +487,12 @@ namespace DalnoVik.Net.ActiveDirectory {
         /// </summary>
         public string InfrastructureMaster {
             get {
-                DirectoryEntry rootDSE = new DirectoryEntry("LDAP://rootDSE");
+                DirectoryEntry rootDSE = new DirectoryEntry("LDAP://" + Name + "/rootDSE");
                 DirectoryEntry infrastructure =
-                    new DirectoryEntry("LDAP://CN=Infrastructure, " +
+                    new DirectoryEntry("LDAP://" + Name + "/CN=Infrastructure, " +
                         (string)rootDSE.Properties["defaultNamingContext"].Value);
 
-                infrastructure = new DirectoryEntry("LDAP://" + (string)infrastructure.Properties["fsmoRoleOwner"].Value);
+                infrastructure = new DirectoryEntry("LDAP://" + Name + "/" + (string)infrastructure.Properties["fsmoRoleOwner"].Value);
                 string val = (string)infrastructure.Parent.Properties["dNSHostName"][0];
 
                 return val;
@@ -531,6 +535,10 @@ namespace DalnoVik.Net.ActiveDirectory {
                 } else if (Tracer.Enabled)
                     Tracer.Log("No FQDN found for DC " + sr.Path.ToString());
             }
+
+            src.Dispose();
+            ds.Dispose();
+            de.Dispose();
 
             string[] retVal = new string[results.Count];
 
@@ -578,7 +586,7 @@ namespace DalnoVik.Net.ActiveDirectory {
                 "(sAMAccountName=" + EscapeLdapFilterValue(altMatchName) + "*)" +
                 "))";
 
-            SearchResultCollection scr = ds.FindAll();
+            using (SearchResultCollection scr = ds.FindAll()) {
 
             if (scr.Count > 0) {
                 AdObjectName[] names = new AdObjectName[scr.Count];
@@ -598,6 +606,7 @@ namespace DalnoVik.Net.ActiveDirectory {
                     pos++;
                 }
                 return names;
+            }
             }
             return null;
         }
@@ -619,12 +628,12 @@ namespace DalnoVik.Net.ActiveDirectory {
                 matchName = matchName.Substring(0, pos);
             }
 
-            ds.Filter = "(&(objectCategory=user)(|(name=" + EscapeLdapFilterValue(matchName) + "*)" +
-                "(sAMAccountName=" + EscapeLdapFilterValue(matchName) + "*)" +
-                "(displayName=" + EscapeLdapFilterValue(matchName) + "*)" +
+            ds.Filter = "(&(objectCategory=user)(|(name=" + EscapeLdapFilterValue(name) + "*)" +
+                "(sAMAccountName=" + EscapeLdapFilterValue(name) + "*)" +
+                "(displayName=" + EscapeLdapFilterValue(name) + "*)" +
                 "))";
 
-            SearchResultCollection scr = ds.FindAll();
+            using (SearchResultCollection scr = ds.FindAll()) {
 
             if (scr.Count > 0) {
                 AdObjectName[] names = new AdObjectName[scr.Count];
@@ -643,6 +652,7 @@ namespace DalnoVik.Net.ActiveDirectory {
                     pos++;
                 }
                 return names;
+            }
             }
             return null;
         }
@@ -705,9 +715,9 @@ namespace DalnoVik.Net.ActiveDirectory {
                 matchName = matchName.Substring(0, pos);
             }
 
-            ds.Filter = "(&(objectCategory=user)(|(name=" + EscapeLdapFilterValue(matchName) +
-                ")(sAMAccountName=" + EscapeLdapFilterValue(matchName) +
-                ")(displayName=" + EscapeLdapFilterValue(matchName) +
+            ds.Filter = "(&(objectCategory=user)(|(name=" + EscapeLdapFilterValue(name) +
+                ")(sAMAccountName=" + EscapeLdapFilterValue(name) +
+                ")(displayName=" + EscapeLdapFilterValue(name) +
                 ")))";
 
             SearchResult sr = ds.FindOne();
