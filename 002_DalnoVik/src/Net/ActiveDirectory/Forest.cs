@@ -26,10 +26,13 @@ namespace DalnoVik.Net.ActiveDirectory
 				string fsmoRoleOwner;
 				string serverName;
 
-				DirectoryEntry rootDSE = new DirectoryEntry("LDAP://rootDSE");
-				DirectoryEntry tmpEntry = new DirectoryEntry( "LDAP://CN=Schema, CN=Configuration, "  + (string)rootDSE.Properties["rootDomainNamingContext"].Value );
-				tmpEntry = new DirectoryEntry( "LDAP://" + (string)tmpEntry.Properties["fsmoRoleOwner"].Value );
-				fsmoRoleOwner = (string)tmpEntry.Parent.Properties["dNSHostName"][0];
+				using (DirectoryEntry rootDSE = new DirectoryEntry("LDAP://rootDSE"))
+				using (DirectoryEntry schemaEntry = new DirectoryEntry( "LDAP://CN=Schema, CN=Configuration, "  + (string)rootDSE.Properties["rootDomainNamingContext"].Value ))
+				using (DirectoryEntry tmpEntry = new DirectoryEntry( "LDAP://" + (string)schemaEntry.Properties["fsmoRoleOwner"].Value ))
+				using (DirectoryEntry parentEntry = tmpEntry.Parent)
+				{
+					fsmoRoleOwner = (string)parentEntry.Properties["dNSHostName"][0];
+				}
 
 				serverName = fsmoRoleOwner;
 				return serverName;
@@ -43,10 +46,13 @@ namespace DalnoVik.Net.ActiveDirectory
 				string fsmoRoleOwner;
 				string serverName;
 
-				DirectoryEntry rootDSE = new DirectoryEntry("LDAP://rootDSE");
-				DirectoryEntry tmpEntry = new DirectoryEntry( "LDAP://CN=Partitions, CN=Configuration, "  + (string)rootDSE.Properties["rootDomainNamingContext"].Value );
-				tmpEntry = new DirectoryEntry( "LDAP://" + (string)tmpEntry.Properties["fsmoRoleOwner"].Value );
-				fsmoRoleOwner = (string)tmpEntry.Parent.Properties["dNSHostName"][0];
+				using (DirectoryEntry rootDSE = new DirectoryEntry("LDAP://rootDSE"))
+				using (DirectoryEntry partitionsEntry = new DirectoryEntry( "LDAP://CN=Partitions, CN=Configuration, "  + (string)rootDSE.Properties["rootDomainNamingContext"].Value ))
+				using (DirectoryEntry tmpEntry = new DirectoryEntry( "LDAP://" + (string)partitionsEntry.Properties["fsmoRoleOwner"].Value ))
+				using (DirectoryEntry parentEntry = tmpEntry.Parent)
+				{
+					fsmoRoleOwner = (string)parentEntry.Properties["dNSHostName"][0];
+				}
 
 				serverName = fsmoRoleOwner;
 				return serverName;
