@@ -358,6 +358,7 @@ namespace DalnoVik.Net.ActiveDirectory
 		/// </summary>
 		[DllImport("Kernel32.dll", EntryPoint="GlobalLock")] private static extern IntPtr GlobalLock(IntPtr hMem);
 		[DllImport("Kernel32.dll", EntryPoint="GlobalUnlock")] private static extern bool GlobalUnlock(IntPtr hMem);
+		[DllImport("ole32.dll", EntryPoint="ReleaseStgMedium")] private static extern void ReleaseStgMedium(ref STGMEDIUM pmedium);
 
 		private ObjectPicker() {} // sealed from instantiation
 		/// <summary>
@@ -428,7 +429,7 @@ namespace DalnoVik.Net.ActiveDirectory
 			DSOP_SCOPE_INIT_INFO[] aDsScopeInit = new DSOP_SCOPE_INIT_INFO[1];
 			aDsScopeInit[0].cbSize  = (uint) Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO));
 			aDsScopeInit[0].flType  =  DSOP_SCOPE_TYPE_FLAGS.DSOP_SCOPE_TYPE_ENTERPRISE_DOMAIN;
-			aDsScopeInit[0].flScope =  DSOP_SCOPE_INIT_INFO_FLAGS.DSOP_SCOPE_FLAG_DEFAULT_FILTER_GROUPS;
+			aDsScopeInit[0].flScope =  DSOP_SCOPE_INIT_INFO_FLAGS.DSOP_SCOPE_FLAG_DEFAULT_FILTER_COMPUTERS;
 			// Computers are the only object type offered, both for uplevel scopes here and,
 			// through flDownlevel, for downlevel ones.
 			aDsScopeInit[0].FilterFlags.Uplevel.flBothModes = DSOP_FILTER_FLAGS_FLAGS.DSOP_FILTER_COMPUTERS;
@@ -441,7 +442,7 @@ namespace DalnoVik.Net.ActiveDirectory
 			// unmanaged memory sized by Marshal.SizeOf, with its string fields marshaled as
 			// LPWStr.
 			IntPtr sulut = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO)));
-			Marshal.StructureToPtr(aDsScopeInit[0], sulut, true);
+			Marshal.StructureToPtr(aDsScopeInit[0], sulut, false);
 			DSOP_INIT_INFO dsInit = new DSOP_INIT_INFO();
 			// cbSize is the marshaled size of DSOP_INIT_INFO, which differs between 32-bit and
 			// 64-bit processes because of its pointer fields.
@@ -457,6 +458,8 @@ namespace DalnoVik.Net.ActiveDirectory
 			// Initialize must run before InvokeDialog; the returned interface is ready to show the
 			// dialog with the settings above.
 			dsObjectPicker.Initialize(ref dsInit);
+			Marshal.DestroyStructure(sulut, typeof(DSOP_SCOPE_INIT_INFO));
+			Marshal.FreeHGlobal(sulut);
 			return dsObjectPicker;
 
 		}
@@ -477,7 +480,7 @@ namespace DalnoVik.Net.ActiveDirectory
 			DSOP_SCOPE_INIT_INFO[] aDsScopeInit = new DSOP_SCOPE_INIT_INFO[1];
 			aDsScopeInit[0].cbSize  = (uint) Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO));
 			aDsScopeInit[0].flType  =  DSOP_SCOPE_TYPE_FLAGS.DSOP_SCOPE_TYPE_ENTERPRISE_DOMAIN;
-			aDsScopeInit[0].flScope =  DSOP_SCOPE_INIT_INFO_FLAGS.DSOP_SCOPE_FLAG_DEFAULT_FILTER_GROUPS;
+			aDsScopeInit[0].flScope =  DSOP_SCOPE_INIT_INFO_FLAGS.DSOP_SCOPE_FLAG_DEFAULT_FILTER_USERS;
 			// Offers users plus well-known principals for uplevel scopes, and the downlevel filter
 			// offers users plus all well-known SIDs.
 			aDsScopeInit[0].FilterFlags.Uplevel.flBothModes = DSOP_FILTER_FLAGS_FLAGS.DSOP_FILTER_USERS
@@ -491,7 +494,7 @@ namespace DalnoVik.Net.ActiveDirectory
 			// The record is copied to unmanaged memory because DSOP_INIT_INFO carries only its
 			// address in aDsScopeInfos, with a count of 1.
 			IntPtr sulut = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO)));
-			Marshal.StructureToPtr(aDsScopeInit[0], sulut, true);
+			Marshal.StructureToPtr(aDsScopeInit[0], sulut, false);
 			DSOP_INIT_INFO dsInit = new DSOP_INIT_INFO();
 			dsInit.cbSize = (uint) Marshal.SizeOf(dsInit);
 			dsInit.pwzTargetComputer = null;	// Meaning local machine
@@ -505,6 +508,8 @@ namespace DalnoVik.Net.ActiveDirectory
 			// Initialize reads dsInit and the scope record it points to; after it returns, the
 			// picker is ready for InvokeDialog.
 			dsObjectPicker.Initialize(ref dsInit);
+			Marshal.DestroyStructure(sulut, typeof(DSOP_SCOPE_INIT_INFO));
+			Marshal.FreeHGlobal(sulut);
 			return dsObjectPicker;
 
 		}
@@ -543,7 +548,7 @@ namespace DalnoVik.Net.ActiveDirectory
 			aDsScopeInit[0].hr      = HRESULT.S_OK; // Not used.
 							
 			IntPtr sulut = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO)));
-			Marshal.StructureToPtr(aDsScopeInit[0], sulut, true);
+			Marshal.StructureToPtr(aDsScopeInit[0], sulut, false);
 			DSOP_INIT_INFO dsInit = new DSOP_INIT_INFO();
 			dsInit.cbSize = (uint) Marshal.SizeOf(dsInit);
 			dsInit.pwzTargetComputer = null;	// Meaning local machine
@@ -556,6 +561,8 @@ namespace DalnoVik.Net.ActiveDirectory
 			// Initialize configures the picker from dsInit; the caller then invokes the dialog on
 			// the returned interface.
 			dsObjectPicker.Initialize(ref dsInit);
+			Marshal.DestroyStructure(sulut, typeof(DSOP_SCOPE_INIT_INFO));
+			Marshal.FreeHGlobal(sulut);
 			return dsObjectPicker;
 		}
 		#endregion
@@ -625,13 +632,10 @@ namespace DalnoVik.Net.ActiveDirectory
 					// 56, 104 and so on.
 					for(int i = 0; i < numItemsSelected; i++)
 					{
-						// Copies the record's strings into managed strings; DestroyStructure and
-						// the pointer advance must come after this copy, because they release and
-						// leave this record.
+						// Copies the record's strings into managed strings; the pointer advance
+						// must come after this copy, because it leaves this record.
 						DS_SELECTION obj = (DS_SELECTION)Marshal.PtrToStructure(pStuff, 
 							typeof(DS_SELECTION));
-						// Since it is marshalled, this is the one and only sanctioned way to get rid of this memory.
-						Marshal.DestroyStructure(pStuff, typeof(DS_SELECTION));
 						pStuff = IntPtr.Add(pStuff, Marshal.SizeOf(typeof(DS_SELECTION)));
 						translatedSelections[i] = new AdObject();
 						translatedSelections[i].Name = obj.pwzName;
@@ -647,15 +651,17 @@ namespace DalnoVik.Net.ActiveDirectory
 							// Binds to the object by its ADsPath. The name prefers dNSHostName,
 							// falls back to sAMAccountName, and otherwise keeps the picker's
 							// display name.
-							DirectoryEntry de = new DirectoryEntry(obj.pwzADsPath);
-							if (de.Properties.Contains("dNSHostName")==true)
+							using (DirectoryEntry de = new DirectoryEntry(obj.pwzADsPath))
 							{
-								translatedSelections[i].Name = de.Properties["dNSHostName"][0].ToString();
-							}
-							else if (de.Properties.Contains("sAMAccountName")==true)
-							{
-								// For NT4 domains
-								translatedSelections[i].Name = de.Properties["sAMAccountName"][0].ToString();
+								if (de.Properties.Contains("dNSHostName")==true)
+								{
+									translatedSelections[i].Name = de.Properties["dNSHostName"][0].ToString();
+								}
+								else if (de.Properties.Contains("sAMAccountName")==true)
+								{
+									// For NT4 domains
+									translatedSelections[i].Name = de.Properties["sAMAccountName"][0].ToString();
+								}
 							}
 						}
 						// Set sAMAccountName format name for users
@@ -663,26 +669,28 @@ namespace DalnoVik.Net.ActiveDirectory
 						{
 							// Binds to the user object to read sAMAccountName, which becomes the
 							// account part of the returned name.
-							DirectoryEntry de = new DirectoryEntry(obj.pwzADsPath);
-							// Look for an "@" sign in UPN
-							int atIndex = obj.pwzUPN.IndexOf("@");
-							// With no @ in the UPN no translation happens, and the name is the
-							// bare sAMAccountName.
-							string domain = "";
-							if (atIndex>-1)
+							using (DirectoryEntry de = new DirectoryEntry(obj.pwzADsPath))
 							{
-								// NameCanonical format requires trailing forward
-								// slash to indicate format.
-								string toTrans = obj.pwzUPN.Substring(atIndex+1) + "/" ;
-								// Translation can throw Win32Exception, which leaves this method
-								// after the finally block unlocks, discarding the items built so
-								// far.
-								domain  = NameTranslate.Translate(toTrans , NameFormat.NameCanonical, NameFormat.NameSamCompatible);
+								// Look for an "@" sign in UPN
+								int atIndex = obj.pwzUPN.IndexOf("@");
+								// With no @ in the UPN no translation happens, and the name is the
+								// bare sAMAccountName.
+								string domain = "";
+								if (atIndex>-1)
+								{
+									// NameCanonical format requires trailing forward
+									// slash to indicate format.
+									string toTrans = obj.pwzUPN.Substring(atIndex+1) + "/" ;
+									// Translation can throw Win32Exception, which leaves this method
+									// after the finally block unlocks, discarding the items built so
+									// far.
+									domain  = NameTranslate.Translate(toTrans , NameFormat.NameCanonical, NameFormat.NameSamCompatible);
+								}
+								// The translated domain is joined to the account name with no
+								// separator added here, so any separator must come from the
+								// translation result.
+								translatedSelections[i].Name = domain + de.Properties["sAMAccountName"][0].ToString() ;
 							}
-							// The translated domain is joined to the account name with no
-							// separator added here, so any separator must come from the
-							// translation result.
-							translatedSelections[i].Name = domain + de.Properties["sAMAccountName"][0].ToString() ;
 						}
 					}
 				}
@@ -692,6 +700,7 @@ namespace DalnoVik.Net.ActiveDirectory
 				// Runs on every path after the lock, including exceptions from directory lookups
 				// or name translation, so the block never stays locked.
 				GlobalUnlock(stg.hGlobal);
+				ReleaseStgMedium(ref stg);
 			}
 			// Null, or an array with exactly as many entries as the count read at the start of the
 			// block.
