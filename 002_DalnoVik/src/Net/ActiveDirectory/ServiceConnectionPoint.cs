@@ -195,7 +195,7 @@ namespace DalnoVik.Net.ActiveDirectory
 		/// </summary>
 		public string DnsName
 		{
-			get { return dnsName.ToUpper(); }
+			get { return dnsName == null ? null : dnsName.ToUpper(); }
 		}
 
 		/// <summary>
@@ -427,6 +427,9 @@ namespace DalnoVik.Net.ActiveDirectory
 			string searchServiceBindings = "";
 
 			DirectorySearcher searcher = new DirectorySearcher("GC:");
+			SearchResultCollection result = null;
+			try
+			{
 
 			if (name != null && name.Length > 0)
 				searchName = "(cn=" + EscapeFilterValue(name) + ")";
@@ -446,7 +449,7 @@ namespace DalnoVik.Net.ActiveDirectory
 			// The search attribute is case insensitive
 			searcher.Filter = "(&(objectCategory=serviceConnectionPoint)" + searchName + searchKeywords + searchServiceBindings + ")";
 
-			SearchResultCollection result = searcher.FindAll();
+			result = searcher.FindAll();
 
 			if (result.Count > 0)
 			{
@@ -455,7 +458,8 @@ namespace DalnoVik.Net.ActiveDirectory
 				{
 					try
 					{
-						returnCollection.Add(new ServiceConnectionPoint(result[i].GetDirectoryEntry()));
+						using (DirectoryEntry entry = result[i].GetDirectoryEntry())
+							returnCollection.Add(new ServiceConnectionPoint(entry));
 					}
 					catch {}
 				}
@@ -467,6 +471,13 @@ namespace DalnoVik.Net.ActiveDirectory
 			else
 			{
 				throw new Exception(string.Format("No computers with service {0} found", name));
+			}
+			}
+			finally
+			{
+				if (result != null)
+					result.Dispose();
+				searcher.Dispose();
 			}
 		}
 
@@ -601,16 +612,24 @@ namespace DalnoVik.Net.ActiveDirectory
 
 			searcher.Filter = searchString;
 
-			SearchResult result = searcher.FindOne();
+			SearchResult result;
+			try
+			{
+				result = searcher.FindOne();
+			}
+			finally
+			{
+				searcher.Dispose();
+			}
 
 			if (result != null)
 			{
 				if (Tracer.Enabled)
 				{
-				    Tracer.Log("Found a computer with the path '{0}'.", result.GetDirectoryEntry().Path);
+				    Tracer.Log("Found a computer with the path '{0}'.", result.Path);
 				}
 				Tracer.LogExit();
-				return result.GetDirectoryEntry().Path;
+				return result.Path;
 			}
 			else
 			{
@@ -631,10 +650,13 @@ namespace DalnoVik.Net.ActiveDirectory
 		/// <returns>The LDAP path to the domain</returns>
 		private static string GetDomainDistinguishedName()
 		{
-			DirectoryEntry rootDSE = new DirectoryEntry("LDAP://RootDSE");
-			// Requires that machine is part of and connected to domain
+			string domainPath;
+			using (DirectoryEntry rootDSE = new DirectoryEntry("LDAP://RootDSE"))
+			{
+				// Requires that machine is part of and connected to domain
 
-			string domainPath = "LDAP://"  + rootDSE.Properties["defaultNamingContext"].Value;
+				domainPath = "LDAP://"  + rootDSE.Properties["defaultNamingContext"].Value;
+			}
 			return domainPath.ToUpper();
 		}
 
