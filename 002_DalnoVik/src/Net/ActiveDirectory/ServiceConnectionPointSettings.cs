@@ -93,8 +93,8 @@ namespace DalnoVik.Net.ActiveDirectory
 					return rhs.Sites == this.sites;
 				}
 
-				// Lists of the same length count as equal when every left site appears on the
-				// right, so {"A","B"} equals {"B","A"}.
+				// Lists of the same length count as equal when every left site matches its own
+				// site on the right, so {"A","B"} equals {"B","A"}.
 				if ( rhs.Sites.Length == this.sites.Length ) {
 					StringCollection leftSiteCollection = new StringCollection();
 					leftSiteCollection.AddRange(this.Sites);
@@ -104,6 +104,7 @@ namespace DalnoVik.Net.ActiveDirectory
 					foreach(string site in leftSiteCollection) {
 						if ( ! rightSiteCollection.Contains(site))
 							return false;
+						rightSiteCollection.Remove(site);
 					}
 					return true;
 				}
