@@ -94,15 +94,19 @@ namespace DalnoVik.Net.ActiveDirectory
 
       ArrayList arStringList = new ArrayList();
 
-      DirectoryEntry defaultDomain = new DirectoryEntry("LDAP://rootDSE");
-      DirectoryEntry siteDirectory = new DirectoryEntry("LDAP://CN=Sites,CN=Configuration," + defaultDomain.Properties["rootDomainNamingContext"].Value);
-
-      foreach (DirectoryEntry childEntry in siteDirectory.Children)
+      using (DirectoryEntry defaultDomain = new DirectoryEntry("LDAP://rootDSE"))
+      using (DirectoryEntry siteDirectory = new DirectoryEntry("LDAP://CN=Sites,CN=Configuration," + defaultDomain.Properties["rootDomainNamingContext"].Value))
       {
-        if (childEntry.SchemaClassName.ToLower() == "site")
+        ArrayList children = new ArrayList();
+        foreach (DirectoryEntry childEntry in siteDirectory.Children)
         {
-          arStringList.Add(childEntry.Properties["name"][0].ToString());
+          children.Add(childEntry);
+          if (childEntry.SchemaClassName.ToLower() == "site")
+          {
+            arStringList.Add(childEntry.Properties["name"][0].ToString());
+          }
         }
+        foreach (DirectoryEntry childEntry in children) childEntry.Dispose();
       }
 
       Tracer.LogExit();
