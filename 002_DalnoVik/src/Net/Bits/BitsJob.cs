@@ -573,14 +573,12 @@ namespace DalnoVik.Net.Bits
 			public BasicCredentials Basic;
 		}
 
-		[StructLayout(LayoutKind.Explicit, Pack=4, Size=8)] 
+		[StructLayout(LayoutKind.Sequential, Pack=4)] 
 		internal struct BasicCredentials 
 		{
-			[FieldOffset(0)] 
 			[MarshalAs(UnmanagedType.LPWStr)] 
 			public string UserName;
 			
-			[FieldOffset(4)] 
 			[MarshalAs(UnmanagedType.LPWStr)] 
 			public string Password;
 		}
@@ -674,6 +672,7 @@ namespace DalnoVik.Net.Bits
 				bitsJobType,
 				out jobId,
 				out job);
+			Marshal.ReleaseComObject(manager);
 
 			BitsJob result	= new BitsJob();
 			result.BackgroundCopyJob = job;
@@ -704,10 +703,15 @@ namespace DalnoVik.Net.Bits
 						"The job id does not match any jobs in the queue", 
 						"jobId");
 				}
+				throw;
 			}
 			catch
 			{
 				throw;
+			}
+			finally
+			{
+				Marshal.ReleaseComObject(manager);
 			}
 			BitsJob result = new BitsJob();
 			result.BackgroundCopyJob = job;
@@ -754,6 +758,8 @@ namespace DalnoVik.Net.Bits
 				result[i].BackgroundCopyJob = job;
 			}
 
+			Marshal.ReleaseComObject(enumerator);
+			Marshal.ReleaseComObject(manager);
 			Tracer.LogExit();
 			return result;
 		}
@@ -809,6 +815,10 @@ namespace DalnoVik.Net.Bits
 			catch
 			{
 				throw;
+			}
+			finally
+			{
+				Marshal.ReleaseComObject(manager);
 			}
 			if (Tracer.Enabled)
 			{
