@@ -90,6 +90,10 @@ namespace DalnoVik.Net.Dhcp
 		[DllImport( "dhcpsapi.dll", CharSet = CharSet.Unicode, SetLastError = true)]
 		private static extern int DhcpGetClientInfo([MarshalAs(UnmanagedType.LPWStr)] string ServerIpAddress, DhcpSearchInfo SearchInfo, ref NativeDhcpClientInfo ClientInfo);
 
+		// WINAPI function import from DLL
+		[DllImport( "dhcpsapi.dll", SetLastError = true)]
+		private static extern void DhcpRpcFreeMemory(IntPtr BufferPointer);
+
 		#endregion
 
 		public DhcpServer(string serverIpAddress)
@@ -161,11 +165,17 @@ namespace DalnoVik.Net.Dhcp
 
 					if ((Result == 0) || (Result == 259))
 					{
+						if (Result == 259)
+							break;
+
 						for (int i = 0; i < EnumInfo.NumElements; ++i)
 						{
 							int ip = Marshal.ReadInt32(EnumInfo.Elements, (i * 4));
 							returnValues.Add(ConvertInt32ToIpAddress(ip));
 						}
+
+						if (EnumInfo.Elements != IntPtr.Zero)
+							DhcpRpcFreeMemory(EnumInfo.Elements);
 
 						if (ElementsRead >= ElementsTotal)
 							break;
@@ -197,6 +207,9 @@ namespace DalnoVik.Net.Dhcp
 				throw new Win32Exception(result);
 
 			DhcpClientInformation clientInfo = ConvertNativeClientInfoToManagedInfo(nativeClientInfo);
+
+			if (nativeClientInfo.ClientHardwareAddress.Data != IntPtr.Zero)
+				DhcpRpcFreeMemory(nativeClientInfo.ClientHardwareAddress.Data);
 
 			return clientInfo;
 		}
@@ -261,6 +274,8 @@ namespace DalnoVik.Net.Dhcp
 		private DateTime ConvertNativeTimeToDateTime(DhcpDateTime nativeDateTime)
 		{
 			long complete = (((long)(nativeDateTime.dwHighDateTime)) << 32) | (uint)(nativeDateTime.dwLowDateTime);
+			if (complete >= DateTime.MaxValue.ToFileTimeUtc())
+				return DateTime.MaxValue;
 			DateTime myDateTime = DateTime.FromFileTime(complete);
 			return myDateTime;
 		}
