@@ -53,7 +53,7 @@ namespace DalnoVik.Net.Icmp
 		static Icmp()
 		{
 			//initiate the static fields
-			sentICMPMessages = new Hashtable(500);
+			sentICMPMessages = Hashtable.Synchronized(new Hashtable(500));
 			recieverThread = null;
 
 			//create our ICMP message identifier and default it to a random number.
@@ -154,7 +154,10 @@ namespace DalnoVik.Net.Icmp
 			// receive call would not be matched.
 			VerifyRecieverThread();
 			//wait until the thread has actually told us that they are running before we continue.
-			recieverThreadLock.WaitOne();
+			while (!recieverThreadLock.WaitOne(timeOut, false))
+			{
+				VerifyRecieverThread();
+			}
 
 			//default the return value
 			int responseTime = 0;
@@ -181,7 +184,7 @@ namespace DalnoVik.Net.Icmp
 				byte[] sendBytes = CreateIcmpMessagePacket(messageId, 0, PACKET_SIZE);
 
 				//Configure socket
-				sendingSocket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.ReuseAddress, 255);
+				sendingSocket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.IpTimeToLive, ttl);
 				sendingSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout, timeOut);
 
 				int bytesSent = 0;
@@ -304,9 +307,9 @@ namespace DalnoVik.Net.Icmp
 				//moth remote and local endpoints need to be bound with a port number before we
 				// send our message even though in Icmp there is no such thing as port numbers
 				IPHostEntry addressOfHost = Dns.GetHostEntry(Dns.GetHostName());
-				// Binds to the first address DNS returns for this host name, so replies arriving
-				// on other local addresses are not seen by this socket.
-				IPEndPoint localPoint = new IPEndPoint(addressOfHost.AddressList[0], 0);
+				// Binds to any local IPv4 address, so replies arriving on every local address are
+				// seen by this socket.
+				IPEndPoint localPoint = new IPEndPoint(IPAddress.Any, 0);
 
 				//byte[] associated with the message we recieve back
 				int bytesRecieved = 0;
