@@ -57,8 +57,11 @@ namespace DalnoVik.Net.Ifp {
 			
 			string queuepath = string.Format(@".\Private$\{0}", ifpPackage.RecipientType).ToUpper();
 			MessageQueue queue = MqHelper.OpenQueue(queuepath, true);
-			queue.Send(m);
-			queue.Close();
+			try {
+				queue.Send(m);
+			} finally {
+				queue.Close();
+			}
 			
 			if (Tracer.Enabled) 
 				Tracer.Log(string.Format("Message with id {0} moved to server queue", ifpPackage.Guid));
