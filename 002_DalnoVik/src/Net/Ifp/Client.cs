@@ -47,7 +47,7 @@ namespace DalnoVik.Net.Ifp
       if (recipientType == null) { throw new System.ArgumentNullException("recipientType"); }
       if (recipientType == "") { throw new System.ArgumentOutOfRangeException("recipientType", recipientType); }
       if (data == null) { throw new System.ArgumentNullException("data"); }
-      if (destination == "") { throw new System.ArgumentOutOfRangeException("data", data); }
+      if (data == "") { throw new System.ArgumentOutOfRangeException("data", data); }
       destination = destination.ToUpper();
 
       IfpPackage package = new IfpPackage(destination, recipientType, priority, data);
