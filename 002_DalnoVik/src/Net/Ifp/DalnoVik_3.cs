@@ -81,7 +81,7 @@ namespace DalnoVik.Net.Ifp
 		protected string GetLongDateTime()
 		{
 			System.DateTime now = System.DateTime.Now;
-			return now.ToShortDateString() + " " + System.DateTime.Now.ToShortTimeString();
+			return now.ToShortDateString() + " " + now.ToShortTimeString();
 		}
 		/// <summary>
 		/// Reterives the curren site name from the Active Directory
@@ -416,6 +416,7 @@ namespace DalnoVik.Gui
 		{
 			if( disposing )
 			{
+				ThemeManager.ThemeChanged -= new ThemeChangedDelegate(ThemeManager_ThemeChanged);
 				if(components != null)
 				{
 					components.Dispose();
@@ -849,12 +850,16 @@ namespace DalnoVik.GroupPolicy.Targets
 				Tracer.Log("WMI Property after trimming is '{0}'", properties[0]);
 			}
 			System.Management.SelectQuery query = new System.Management.SelectQuery(wmiClassName, wmiCondition, properties);
-			System.Management.ManagementObjectSearcher qSearch = new System.Management.ManagementObjectSearcher(query);
-			System.Management.ManagementObjectCollection qCollection = qSearch.Get();
 			System.Collections.ArrayList queryReturn = new System.Collections.ArrayList();
-			foreach (System.Management.ManagementBaseObject queryElement in qCollection)
+			using (System.Management.ManagementObjectSearcher qSearch = new System.Management.ManagementObjectSearcher(query))
+			using (System.Management.ManagementObjectCollection qCollection = qSearch.Get())
 			{
-				queryReturn.Add(queryElement[wmiProperty].ToString().Trim());
+				foreach (System.Management.ManagementBaseObject queryElement in qCollection)
+				{
+					object value = queryElement[properties[0]];
+					if (value != null)
+						queryReturn.Add(value.ToString().Trim());
+				}
 			}
 			Tracer.LogExit();
 			return (string[])queryReturn.ToArray(typeof(string));
@@ -906,7 +911,7 @@ namespace DalnoVik.GroupPolicy.Targets
 		{
 			Tracer.LogEntrance();
 			WindowsImpersonationContext impersonatedUserContext = null;
-			if (!user.IsSystem)
+			if (user != null && !user.IsSystem)
 			{
 				if(Tracer.Enabled)
 				{
