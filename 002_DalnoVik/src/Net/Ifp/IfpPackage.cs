@@ -115,15 +115,19 @@ namespace DalnoVik.Net.Ifp
 		{
 			Tracer.LogEntrance();
 			this.packet.header.guid = System.Guid.NewGuid().ToString();
-			if (WindowsIdentity.GetCurrent().IsSystem)
+			using (WindowsIdentity currentIdentity = WindowsIdentity.GetCurrent())
+			{
+			if (currentIdentity.IsSystem)
 			{
 				this.packet.header.sender = System.Net.Dns.GetHostEntry(System.Net.Dns.GetHostName()).HostName.ToUpper();
 			}
 			else
 			{
-				this.packet.header.sender = WindowsIdentity.GetCurrent().Name.ToUpper();
+				this.packet.header.sender = currentIdentity.Name.ToUpper();
 			}
-			this.packet.header.createdTime = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToShortTimeString();
+			}
+			DateTime now = DateTime.Now;
+			this.packet.header.createdTime = now.ToShortDateString() + " " + now.ToShortTimeString();
 			this.packet.header.receiver = destination;
 			this.packet.header.recipientType = recipientType;
 			this.packet.header.priority = priority;
