@@ -44,7 +44,7 @@ namespace DalnoVik.Net.Ifp
 		{
 			Tracer.LogEntrance(string.Format("{0}", destination));
 
-			destination.ToUpper();
+			destination = destination.ToUpper();
 			string firstRoutingServer = "";
 
 			if (dnsName == destination)
