@@ -29,9 +29,9 @@ namespace DalnoVik.Net.Ifp
 
 		protected void CompareCheckSums(byte[] checkSum1, byte[] checkSum2)
 		{
-			bool same = true;
+			bool same = checkSum1.Length == checkSum2.Length;
 
-			for(int i = 0; i < checkSum1.Length; i++)
+			for(int i = 0; same && i < checkSum1.Length; i++)
 			{
 				if(checkSum1[i] != checkSum2[i])
 				{
