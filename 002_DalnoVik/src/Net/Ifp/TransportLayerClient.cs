@@ -39,9 +39,9 @@ namespace DalnoVik.Net.Ifp
 				Tracer.Log(string.Format("Create file {0}", fileName));
 			}
 			
-			StreamWriter sw = File.CreateText(fileName);
-			sw.Write(strMessage);
-			sw.Close();
+			using (StreamWriter sw = File.CreateText(fileName)) {
+				sw.Write(strMessage);
+			}
 
 			if (Tracer.Enabled) {
 				Tracer.Log(string.Format("Rename file {0} to .{1}", fileName, ifpFileExt));
