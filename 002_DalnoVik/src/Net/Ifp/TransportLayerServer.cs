@@ -222,7 +222,7 @@ namespace DalnoVik.Net.Ifp
 
           for (int i = 0; i < attempts; i++)
           {
-            StreamReader fileReader;
+            StreamReader fileReader = null;
             try
             {
               fileReader = File.OpenText(file);
@@ -246,6 +246,11 @@ namespace DalnoVik.Net.Ifp
 
                 throw;
               }
+            }
+            finally
+            {
+              if (fileReader != null)
+                fileReader.Close();
             }
           }
 
