@@ -184,16 +184,12 @@ namespace DalnoVik.Net.Ifp2
 		{
 			string retVal = null;
 
-			try {
-				RegistryKey reg =
-					Registry.LocalMachine.OpenSubKey(key);
+			using (RegistryKey reg =
+				Registry.LocalMachine.OpenSubKey(key)) {
 
 				if (reg != null) {
 					retVal = (string)reg.GetValue(value);
-					reg.Close();
 				}
-			}
-			catch {
 			}
 
 			return retVal;
@@ -300,7 +296,8 @@ namespace DalnoVik.Net.Ifp2
 					if (Tracer.Enabled)
 						Tracer.Log("Forward inventory data to delegates");
 
-					processDataDelegates(stringData);
+					if (processDataDelegates != null)
+						processDataDelegates(stringData);
 				}
 
 				//delete processed packet
