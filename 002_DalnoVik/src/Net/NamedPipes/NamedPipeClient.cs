@@ -96,6 +96,9 @@ namespace DalnoVik.Net.NamedPipes {
         [DllImport("Kernel32.dll", EntryPoint="CloseHandle", SetLastError=true)]
         public static extern bool CloseHandle(IntPtr hObject);
 
+        [DllImport("Kernel32.dll", EntryPoint="WaitNamedPipe", SetLastError=true)]
+        private static extern bool WaitNamedPipe(string lpNamedPipeName, uint nTimeOut);
+
         [DllImport("Kernel32.dll", EntryPoint="SetNamedPipeHandleState", SetLastError=true)]
         public static extern int SetNamedPipeHandleState(IntPtr hNamedPipe, PipeMode dwPipeMode, IntPtr lpMaxCollectionCount, IntPtr lpCollectDataTimeout);
 
@@ -180,10 +183,10 @@ namespace DalnoVik.Net.NamedPipes {
         }
 
         public void ClosePipe() {
-            if (pipeReader != null)
-                pipeReader.Close();
             if (pipeBinaryWriter != null)
                 pipeBinaryWriter.Close();
+            if (pipeReader != null)
+                pipeReader.Close();
             pipeFileStream.Close();
             CloseHandle(handlePipe);
         }
@@ -193,12 +196,7 @@ namespace DalnoVik.Net.NamedPipes {
         
         public static bool PipeExists(string pipeName) {
             pipeName = @"\\.\pipe\" + pipeName;
-            IntPtr pipeHandle = CreateFile(pipeName, DesiredAccess.QueryDeviceOnly, ShareMode.NotShared, IntPtr.Zero, CreationDisposition.OPEN_EXISTING, FlagsAndAttributes.None, IntPtr.Zero);
-            if (pipeHandle != INVALID_HANDLE_VALUE) {
-                CloseHandle(pipeHandle);
-                return true;
-            }
-            return false;
+            return WaitNamedPipe(pipeName, 1);
         }
 
     }
