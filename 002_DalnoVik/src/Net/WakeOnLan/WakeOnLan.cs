@@ -146,11 +146,13 @@ namespace DalnoVik.Net.WakeOnLan
 		{
 			IPEndPoint actualEndPoint = new IPEndPoint(subnetBroadcastAddress, port);
 
-			Socket client = new Socket(actualEndPoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
-			client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
+			using(Socket client = new Socket(actualEndPoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp))
+			{
+				client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
 
-			client.Connect(actualEndPoint);
-			client.Send(CreateMagicPacket(macAddress), SocketFlags.None);
+				client.Connect(actualEndPoint);
+				client.Send(CreateMagicPacket(macAddress), SocketFlags.None);
+			}
 		}
 		
 		/// <summary>
@@ -164,6 +166,13 @@ namespace DalnoVik.Net.WakeOnLan
 			if(macAddress.Length == 12 && macAddress.IndexOfAny(invalidCharacters) == -1)
 			{
 				isValid = true;
+				foreach(char c in macAddress)
+				{
+					if(!Uri.IsHexDigit(c))
+					{
+						isValid = false;
+					}
+				}
 			}
 			
 			return isValid;
