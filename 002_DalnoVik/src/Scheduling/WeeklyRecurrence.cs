@@ -139,10 +139,10 @@ namespace DalnoVik.Scheduling {
 
 			DateTime now = DateTime.Now;
 			TimeSpan tsNow = new TimeSpan((int)now.DayOfWeek,
-											DateTime.Now.Hour, // 0-23
-											DateTime.Now.Minute, // 0-59
-											DateTime.Now.Second, // 0-59
-											DateTime.Now.Millisecond // 0-999
+											now.Hour, // 0-23
+											now.Minute, // 0-59
+											now.Second, // 0-59
+											now.Millisecond // 0-999
 										);
             
 			// The scan assumes ascending order. If nothing is at or after now, the first entry is
@@ -207,9 +207,9 @@ namespace DalnoVik.Scheduling {
 		/// </summary>
 		private void LoadXmlDocument(XmlDocument xmlDoc) {
 
-			// This relies on the root being FirstChild, so an XML declaration before the root
-			// would break the parse. Element names must match DayOfWeek names exactly.
-			foreach (XmlNode daynode in xmlDoc.FirstChild.ChildNodes) {
+			// This reads the children of the root element, so an XML declaration before the root
+			// is skipped. Element names must match DayOfWeek names exactly.
+			foreach (XmlNode daynode in xmlDoc.DocumentElement.ChildNodes) {
 				DayOfWeek dow = (DayOfWeek)Enum.Parse(typeof(DayOfWeek), daynode.Name);
 
 				foreach (XmlNode snode in daynode.ChildNodes) {
@@ -228,14 +228,28 @@ namespace DalnoVik.Scheduling {
 	
 		#region Equality
 		public override int GetHashCode() {
-			// This returns a reference-based hash of the list, not one built from its contents.
-			return weekSchedule.GetHashCode();
+			// This returns a hash built from the schedule entries, independent of their order.
+			int hash = 0;
+			foreach (TimeSpan ts in weekSchedule) {
+				hash ^= ts.GetHashCode();
+			}
+			return hash;
 		}
 
 		public override bool Equals(object obj) {
 			if (obj == null || (this.GetType() != obj.GetType()))
 				return false;
-			return (this.GetHashCode() == obj.GetHashCode());
+			List<TimeSpan> mine = new List<TimeSpan>(this.weekSchedule);
+			List<TimeSpan> theirs = new List<TimeSpan>(((WeeklyRecurrence)obj).weekSchedule);
+			if (mine.Count != theirs.Count)
+				return false;
+			mine.Sort();
+			theirs.Sort();
+			for (int i = 0; i < mine.Count; i++) {
+				if (mine[i] != theirs[i])
+					return false;
+			}
+			return true;
 		}
 
 		public int Count {
