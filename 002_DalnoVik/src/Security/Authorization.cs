@@ -201,6 +201,8 @@ namespace DalnoVik.Security
 			bool b = ConvertStringSidToSid(sid, ref pSid);
 			if (b) 
 			{
+				try
+				{
 				int n = 0;
 				int m = 0;
 				int d;
@@ -221,6 +223,11 @@ namespace DalnoVik.Security
 				}
 
 				domain = name.ToString();
+				}
+				finally
+				{
+					Marshal.FreeHGlobal(pSid);
+				}
 			}
 			return domain;
 		}
@@ -273,10 +280,17 @@ namespace DalnoVik.Security
 			int rc = ConvertStringSecurityDescriptorToSecurityDescriptor(sddl, SDDL_REVISION_1, ref valueSd, out _SIZE);
 			if (rc > 0)
 			{
+				try
+				{
 				rc = SetFileSecurity(directory, DACL_SECURITY_INFORMATION , valueSd);
 				if (rc == 0)
 				{
 					throw new Win32Exception(Marshal.GetLastWin32Error());  
+				}
+				}
+				finally
+				{
+					Marshal.FreeHGlobal(valueSd);
 				}
 			}
 			else
@@ -296,7 +310,10 @@ namespace DalnoVik.Security
 		{
 			string ss;
 			// http://msdn.microsoft.com/library/default.asp?url=/library/en-us/secauthz/security/convertsidtostringsid.asp
-			ConvertSidToStringSid(sid, out ss);
+			if (ConvertSidToStringSid(sid, out ss) == 0)
+			{
+				throw new Win32Exception(Marshal.GetLastWin32Error());
+			}
 			return ss;
 		}
 		#endregion
