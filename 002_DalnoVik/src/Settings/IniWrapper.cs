@@ -191,7 +191,7 @@ namespace DalnoVik.Settings {
 				// error.
 				NativeMethods.GetPrivateProfileSectionNames(
 					buffer,
-					MAX_ENTRY,
+					MAX_ENTRY / 2,
 					fileName);
 
 				string buf = System.Text.Encoding.Unicode.GetString(buffer);
@@ -216,11 +216,11 @@ namespace DalnoVik.Settings {
 			int charsRead = -2;
 
 			// increase the buffer size until all entries are recieved
-			while ((length - charsRead) == 2)
+			while ((length / 2 - charsRead) == 2)
 			{
 				length += MAX_ENTRY;
 				buffer = new byte[length];
-				charsRead = NativeMethods.GetPrivateProfileSection(sectionName, buffer, length, fileName);
+				charsRead = NativeMethods.GetPrivateProfileSection(sectionName, buffer, length / 2, fileName);
 			}
 
 			// if we fail to read, charsRead will be 0 or negative
@@ -249,7 +249,7 @@ namespace DalnoVik.Settings {
 				NativeMethods.GetPrivateProfileSection(
 					sectionName,
 					buffer,
-					MAX_ENTRY,
+					MAX_ENTRY / 2,
 					fileName);
 
 				string buf = System.Text.Encoding.Unicode.GetString(buffer);
