@@ -339,6 +339,10 @@ namespace DalnoVik.Setup
 					{
 						Win32.MsiSetExternalUI(previousHandle,Win32.MsiInstallLogMode.None,IntPtr.Zero);	
 					}
+					else
+					{
+						Win32.MsiSetExternalUI(null,Win32.MsiInstallLogMode.None,IntPtr.Zero);
+					}
 					GC.KeepAlive(externalUIHandler);
 				}
 
@@ -368,6 +372,7 @@ namespace DalnoVik.Setup
 				if (executionMutex!=null)
 			    {
 					executionMutex.ReleaseMutex(); 
+					executionMutex.Close();
 				}
 			}
 			
@@ -515,6 +520,7 @@ namespace DalnoVik.Setup
 				if (executionMutex!=null)
 				{
 					executionMutex.ReleaseMutex();
+					executionMutex.Close();
 				}
 			}
 
@@ -701,6 +707,10 @@ namespace DalnoVik.Setup
 						{
 							Win32.MsiSetExternalUI(previousHandle,Win32.MsiInstallLogMode.None,IntPtr.Zero);	
 						}
+						else
+						{
+							Win32.MsiSetExternalUI(null,Win32.MsiInstallLogMode.None,IntPtr.Zero);
+						}
 						GC.KeepAlive(externalUIHandler);
 					}
 					catch
@@ -749,6 +759,7 @@ namespace DalnoVik.Setup
 				if (executionMutex!=null)
 			    {
 					executionMutex.ReleaseMutex(); 
+					executionMutex.Close();
 				}
 			}
 						
@@ -967,7 +978,7 @@ namespace DalnoVik.Setup
 		{
 			nint dbHandle;
 
-			int returnValue=Win32.MsiOpenDatabase(this.pathToPackage,"MSIDBOPEN_READONLY",out dbHandle);
+			int returnValue=Win32.MsiOpenDatabase(this.pathToPackage,null,out dbHandle);
 
 			if (returnValue!=0)
 			{
