@@ -129,6 +129,7 @@ namespace DalnoVik.Setup
 		public WindowsInstallerPatch(string patchGuid, string productGuid)
 		{
 			this.patchGuid = patchGuid;
+			this.productGuid = productGuid;
 		}
 
 		/// <summary>
@@ -212,8 +213,10 @@ namespace DalnoVik.Setup
 
 				Win32.MsiSetInternalUI(userInterfaceLevel, ref parentWindow);
 				int returnValue = 0;
+				this.lastErrorMessage = null;
 
 				Win32.MsiInstallUiHandler returnValueFromPreviousCall = null;
+				bool externalUiSet = false;
 				// Set external UIHandler so that we can control error reporting and get the last message
 				Win32.MsiInstallUiHandler uiHandler = new Win32.MsiInstallUiHandler(OnExternalUi);
 				try
@@ -221,6 +224,7 @@ namespace DalnoVik.Setup
 					try
 					{
 						returnValueFromPreviousCall = Win32.MsiSetExternalUI(uiHandler, Win32.MsiInstallLogMode.FatalExit | Win32.MsiInstallLogMode.Error, IntPtr.Zero);
+						externalUiSet = true;
 						if (Diagnostics.Tracer.Enabled)
 						{
 							Diagnostics.Tracer.Log("Windows Installer messages will be intercepted");
@@ -283,7 +287,7 @@ namespace DalnoVik.Setup
 				}
 				finally
 				{
-					if (returnValueFromPreviousCall != null)
+					if (externalUiSet)
 						Win32.MsiSetExternalUI(returnValueFromPreviousCall, Win32.MsiInstallLogMode.None, IntPtr.Zero);
 
 					GC.KeepAlive(uiHandler);
@@ -308,7 +312,7 @@ namespace DalnoVik.Setup
 						{
 							Diagnostics.Tracer.Log("An error occurred during installation with the error code '{0}'", returnValue.ToString());
 						}
-						if (this.lastErrorMessage == null)
+						if (this.lastErrorMessage == null || this.lastErrorMessage.Length == 0)
 							throw new Win32Exception(returnValue);
 						else
 							throw new Win32Exception(returnValue, this.lastErrorMessage);
@@ -317,7 +321,10 @@ namespace DalnoVik.Setup
 			finally
 			{
 				if (mutex != null)
+				{
 					mutex.ReleaseMutex();
+					mutex.Close();
+				}
 			}
 
 			Diagnostics.Tracer.LogExit();
