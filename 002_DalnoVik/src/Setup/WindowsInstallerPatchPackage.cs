@@ -357,6 +357,8 @@ namespace DalnoVik.Setup
                 //Error ocurred, throw exception
                 throw new System.ComponentModel.Win32Exception(returnCode);
             }
+            try
+            {
             returnCode = 0;
             returnCode = Win32.MsiSummaryInfoGetProperty(summaryInfoHandle, 9/*PID_REVNUMBER*/, out dataType, out value, out fileTime, null,ref length);
             if (returnCode != 0)
@@ -411,6 +413,11 @@ namespace DalnoVik.Setup
                     Diagnostics.Tracer.LogExit();
                     return new Guid(patchGUID);
                 }
+            }
+            }
+            finally
+            {
+                Win32.MsiCloseHandle(summaryInfoHandle);
             }
         }
 
@@ -643,6 +650,7 @@ namespace DalnoVik.Setup
                 Win32.MsiSetInternalUI(userInterfaceLevel, ref parentWindow);
 
                 int messageResult = 0;
+                lastErrorMessage = null;
                 Win32.MsiInstallUiHandler messageHandler = null;
 
                 //setup the hooking
@@ -706,6 +714,11 @@ namespace DalnoVik.Setup
                         //unhook
                         Win32.MsiSetExternalUI(messageHandler, Win32.MsiInstallLogMode.None, IntPtr.Zero);
                     }
+                    else
+                    {
+                        //unhook
+                        Win32.MsiSetExternalUI(null, Win32.MsiInstallLogMode.None, IntPtr.Zero);
+                    }
                     //http://msdn2.microsoft.com/en-us/library/system.gc.keepalive.aspx
                     GC.KeepAlive(callback);
                 }
@@ -763,6 +776,7 @@ namespace DalnoVik.Setup
                 if (windowsInstallerMutex != null)
                 {
                     windowsInstallerMutex.ReleaseMutex();
+                    windowsInstallerMutex.Close();
                 }
             }
 
