@@ -210,7 +210,8 @@ namespace DalnoVik.Shell
 				}
 
 
-				key.SetValue(valueName, path);
+				if (valueName.Length > 0)
+					key.SetValue(valueName, path);
 				key.Flush();
 				key.Close();
 				key = null;
@@ -224,12 +225,15 @@ namespace DalnoVik.Shell
 					Tracer.Log("This is a new OS than Windows 2000, use SHSetFolderPath");
 				}
 
-				res = Win32Api.SHSetFolderPath( 
-					folder,
-					System.Security.Principal.WindowsIdentity.GetCurrent().Token,
-					0,
-					path
-					);
+				using (WindowsIdentity identity = System.Security.Principal.WindowsIdentity.GetCurrent())
+				{
+					res = Win32Api.SHSetFolderPath( 
+						folder,
+						identity.Token,
+						0,
+						path
+						);
+				}
 
 				if (Tracer.Enabled)
 				{
