@@ -211,7 +211,7 @@ namespace DalnoVik.UserProfiles
             pProfileInfo.lpUserName = this.GetShortUserName();
             
             //Check if the user has a roaming profile.
-            if (this.ProfileType == ProfileTypes.Roaming) pProfileInfo.lpProfilePath = this.GetUserRoamingProfilePath();
+            if ((this.ProfileType & ProfileTypes.Roaming) == ProfileTypes.Roaming) pProfileInfo.lpProfilePath = this.GetUserRoamingProfilePath();
 
             retVal = 0;
             retVal = Win32.LoadUserProfile(this.GetUserToken(), ref pProfileInfo);
@@ -249,6 +249,7 @@ namespace DalnoVik.UserProfiles
                 if (Tracer.Enabled) Tracer.Log("The Profile is not loaded so no unload action will take place.");
             }
             this.hProfile = IntPtr.Zero;
+            this.hkcuRegistryKey = null;
             Tracer.LogExit();
         }
 
@@ -322,6 +323,7 @@ namespace DalnoVik.UserProfiles
                 {
                     if (Tracer.Enabled) Tracer.Log("The Registry key '{0}' has been loaded.", ProfListLocation);
                     refCount = (int)key.GetValue("RefCount", 0);
+                    key.Close();
                 }
                 else
                 {
@@ -461,8 +463,10 @@ namespace DalnoVik.UserProfiles
             if (this.userAccount != null) impersonation = userAccount.Impersonate();
             try
             {
-                DirectoryEntry de = new DirectoryEntry(ldapRoamingProfilePath);
-                profilePath = de.Properties["profilePath"][0].ToString();
+                using (DirectoryEntry de = new DirectoryEntry(ldapRoamingProfilePath))
+                {
+                    profilePath = de.Properties["profilePath"][0].ToString();
+                }
             }
             finally
             {
@@ -500,7 +504,7 @@ namespace DalnoVik.UserProfiles
             Type safeRegHandletype = Type.GetType("Microsoft.Win32.SafeHandles.SafeRegistryHandle");
             Type[] paramTypes = new Type[] { typeof(IntPtr), typeof(bool) };
             ConstructorInfo safeRegHandleInfo = safeRegHandletype.GetConstructor(BindingFlags.CreateInstance | BindingFlags.NonPublic | BindingFlags.Instance, Type.DefaultBinder, paramTypes, null);
-            object[] arguments = new object[2] { hKey, true };
+            object[] arguments = new object[2] { hKey, false };
             SafeHandle safeRegHandle = (SafeHandle)safeRegHandleInfo.Invoke(arguments);
 
             Type[] parameterTypes = new Type[2] { safeRegHandletype, typeof(bool) };
