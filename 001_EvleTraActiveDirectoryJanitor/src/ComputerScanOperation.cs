@@ -27,13 +27,13 @@ namespace EvleTra.ActiveDirectoryJanitor
 		{
 			Stream s;
 			s = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("EvleTra.ActiveDirectoryJanitor.Images.workplace.png");
-			objectImage = new Bitmap(s);
+			using(Bitmap tmp = new Bitmap(s)) objectImage = new Bitmap(tmp);
 			s.Close();
 			s = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("EvleTra.ActiveDirectoryJanitor.Images.workplaceGray.png");
-			objectImageDisabled = new Bitmap(s);
+			using(Bitmap tmp = new Bitmap(s)) objectImageDisabled = new Bitmap(tmp);
 			s.Close();
 			s = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("EvleTra.ActiveDirectoryJanitor.Images.workplaceCrossed.png");
-			objectImageAborted = new Bitmap(s);
+			using(Bitmap tmp = new Bitmap(s)) objectImageAborted = new Bitmap(tmp);
 			s.Close();
 
 			AddAction(new DisableAction());
