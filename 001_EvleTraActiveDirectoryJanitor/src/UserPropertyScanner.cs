@@ -455,6 +455,7 @@ namespace EvleTra.ActiveDirectoryJanitor
                         {
                             distributedErrorLogonCount = String.Format("DC Error {0} \"{1}\")", key, e.Message);
                         }
+                        deTest.Dispose();
                     }
                 }
                 catch (System.Runtime.InteropServices.COMException e)
