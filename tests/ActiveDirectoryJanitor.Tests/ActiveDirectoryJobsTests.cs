@@ -285,6 +285,13 @@ namespace ActiveDirectoryJanitor.Tests
 					Assert.Contains("\"example.test, Sales, Laptops\"", lines[1]);
 					Assert.DoesNotContain("Reception desk", lines[1]);
 
+					w.Run(delegate
+					{
+						((SaveFileDialog)ProgramWindow.Get(scan, "dlgSave")).FileName = Path.Combine(file, "no-such-folder.txt");
+						ToolBarItem(scan, 4).PerformClick();
+					});
+					Assert.StartsWith("Error: An error has occurred.", w.LastDialog);
+
 					w.Run(delegate { ((ToolStripDropDownItem)ToolBarItem(scan, 2)).DropDownItems[0].PerformClick(); });
 					Assert.Equal("Please Register: This feature is not available in the unregistered version.", w.LastDialog);
 				}
@@ -323,6 +330,37 @@ namespace ActiveDirectoryJanitor.Tests
 				}
 				ProgramWindow.Call(dcs, "btnApply_Click", null, null);
 			});
+		}
+
+		[Fact]
+		public void DeclinedDcChangesAreNotSavedByALaterApply()
+		{
+			((System.Collections.Hashtable)ProgramWindow.Get(typeof(DomainManager), "loadedDomains")).Clear();
+			try
+			{
+				using (ProgramWindow w = new ProgramWindow())
+				{
+					w.ClickMenu("Domain controllers");
+					w.Run(delegate
+					{
+						Panel7Dcs dcs = (Panel7Dcs)ProgramWindow.Get(w.Form, "selectedPanel");
+						ProgramWindow.Set(dcs, "domainTreeHasBeenSelected", true);
+						((TreeView)ProgramWindow.Get(dcs, "domainTree")).SelectedNode = ((TreeView)ProgramWindow.Get(dcs, "domainTree")).Nodes[0];
+						((ListView)ProgramWindow.Get(dcs, "dcList")).Items[0].Checked = false;
+					});
+					w.Answer = DialogResult.No;
+					w.ClickMenu("Scan computers");
+					Assert.StartsWith("Apply Changes", w.LastDialog);
+					w.ClickMenu("Domain controllers");
+					w.Run(delegate { ProgramWindow.Call(w.VisiblePanel, "btnApply_Click", null, null); });
+					Assert.Null(Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Program.ADJRegistryRoot + @"\DomainControllers\example.test"));
+				}
+			}
+			finally
+			{
+				Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(Program.ADJRegistryRoot + @"\DomainControllers", false);
+				((System.Collections.Hashtable)ProgramWindow.Get(typeof(DomainManager), "loadedDomains")).Clear();
+			}
 		}
 
 		[Fact]
