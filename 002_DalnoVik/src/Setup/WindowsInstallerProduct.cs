@@ -518,6 +518,7 @@ namespace DalnoVik.Setup
 
 				// Was there any kind of error?
 				int returnValue = 0;
+				this.lastErrorMessage = null;
 
 				// This will be the object for the callback.
 				Win32.MsiInstallUiHandler userBox = null;
@@ -576,8 +577,7 @@ namespace DalnoVik.Setup
 				}
 				finally
 				{
-					if(userBox != null)
-						Win32.MsiSetExternalUI(userBox, Win32.MsiInstallLogMode.None, IntPtr.Zero);
+					Win32.MsiSetExternalUI(userBox, Win32.MsiInstallLogMode.None, IntPtr.Zero);
 					GC.KeepAlive(callback);
 				}
 
@@ -624,6 +624,7 @@ namespace DalnoVik.Setup
 				if(windowsInstallerMutex != null)
 				{
 					windowsInstallerMutex.ReleaseMutex();
+					windowsInstallerMutex.Close();
 				}
 			}
 			Tracer.LogExit();
@@ -657,6 +658,7 @@ namespace DalnoVik.Setup
 
                 // Was there any kind of error?
                 int returnValue = 0;
+                this.lastErrorMessage = null;
 
                 // This will be the object for the callback.
                 Win32.MsiInstallUiHandler userBox = null;
@@ -715,8 +717,7 @@ namespace DalnoVik.Setup
                 }
                 finally
                 {
-                    if (userBox != null)
-                        Win32.MsiSetExternalUI(userBox, Win32.MsiInstallLogMode.None, IntPtr.Zero);
+                    Win32.MsiSetExternalUI(userBox, Win32.MsiInstallLogMode.None, IntPtr.Zero);
                     GC.KeepAlive(callback);
                 }
 
@@ -763,6 +764,7 @@ namespace DalnoVik.Setup
                 if (windowsInstallerMutex != null)
                 {
                     windowsInstallerMutex.ReleaseMutex();
+                    windowsInstallerMutex.Close();
                 }
             }
             Tracer.LogExit();
@@ -846,6 +848,7 @@ namespace DalnoVik.Setup
 		
 				// Was there any kind of error?
 				int returnValue = 0;
+				this.lastErrorMessage = null;
 
 				// This will be the object for the callback.
 				Win32.MsiInstallUiHandler userBox = null;
@@ -899,8 +902,7 @@ namespace DalnoVik.Setup
 				}
 				finally
 				{
-					if(userBox != null)
-						Win32.MsiSetExternalUI(userBox, Win32.MsiInstallLogMode.None, IntPtr.Zero);
+					Win32.MsiSetExternalUI(userBox, Win32.MsiInstallLogMode.None, IntPtr.Zero);
 					GC.KeepAlive(callback);
 				}
 
@@ -942,6 +944,7 @@ namespace DalnoVik.Setup
 				if(windowsInstallerMutex != null)
 				{
 					windowsInstallerMutex.ReleaseMutex();
+					windowsInstallerMutex.Close();
 				}
 			}
 			Tracer.LogExit();
@@ -1272,6 +1275,7 @@ namespace DalnoVik.Setup
 		
 				// The return value from MsiApplyMultiplePatches. 0 means success.
 				int returnValue = 0;
+				this.lastErrorMessage = null;
 
 				// This will be the object for the callback.
 				Win32.MsiInstallUiHandler userBox = null;
@@ -1324,8 +1328,7 @@ namespace DalnoVik.Setup
 				}
 				finally
 				{
-					if(userBox != null)
-						Win32.MsiSetExternalUI(userBox, Win32.MsiInstallLogMode.None, IntPtr.Zero);
+					Win32.MsiSetExternalUI(userBox, Win32.MsiInstallLogMode.None, IntPtr.Zero);
 					GC.KeepAlive(callback);
 				}
 				if(Tracer.Enabled)
@@ -1348,6 +1351,7 @@ namespace DalnoVik.Setup
 				if(windowsInstallerMutex != null)
 				{
 					windowsInstallerMutex.ReleaseMutex();
+					windowsInstallerMutex.Close();
 				}
 			}
 			Tracer.LogExit();
