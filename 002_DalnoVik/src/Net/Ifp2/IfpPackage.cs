@@ -27,12 +27,16 @@ namespace DalnoVik.Net.Ifp2
 			Tracer.LogEntrance();
 
 			packet.header.id = Guid.NewGuid().ToString();
-			if (WindowsIdentity.GetCurrent().IsSystem)
+			using (WindowsIdentity currentIdentity = WindowsIdentity.GetCurrent())
+			{
+			if (currentIdentity.IsSystem)
 				packet.header.sender = System.Net.Dns.GetHostEntry(System.Net.Dns.GetHostName()).HostName.ToUpper();
 			else
-				packet.header.sender = WindowsIdentity.GetCurrent().Name.ToUpper();
-			packet.header.createdTime = DateTime.Now.ToShortDateString() + " " +
-				DateTime.Now.ToShortTimeString();
+				packet.header.sender = currentIdentity.Name.ToUpper();
+			}
+			DateTime now = DateTime.Now;
+			packet.header.createdTime = now.ToShortDateString() + " " +
+				now.ToShortTimeString();
 			packet.header.encoding = null;
 
 			Tracer.LogExit(string.Format("IfpPacket with id {0} created", packet.header.id));
