@@ -386,8 +386,8 @@ namespace EvleTra.ActiveDirectoryJanitor
 				// AdManager gets this form so it can call ShowAdPanel or HideAdPanel. The thread
 				// is a foreground thread, so an unfinished fetch keeps the process alive after the
 				// window closes.
-				Thread ad1 = new Thread(new ThreadStart(ad.GetAds));
-				ad1.Start();
+				Thread adThread = new Thread(new ThreadStart(ad.GetAds));
+				adThread.Start();
 				
 				// The first callback handles a new version and the second a free update.
 				// CheckForUpdateSilent runs on its own foreground thread, so startup does not wait

@@ -350,14 +350,14 @@ namespace EvleTra.ActiveDirectoryJanitor
 
                         ListViewItem lvi;
                         AdjDomain domain = (AdjDomain)domainTree.SelectedNode.Tag;
-                        foreach (AdjDomainController freddyKrueger in domain.DomainControllers)
+                        foreach (AdjDomainController dc in domain.DomainControllers)
                         {
-                            lvi = dcList.Items.Add(freddyKrueger.Name);
+                            lvi = dcList.Items.Add(dc.Name);
                             lvi.ImageIndex = 1;
                             if (domain.ResetNewDcValues)
-                                freddyKrueger.ActiveNewValue = freddyKrueger.Active;
-                            lvi.Checked = freddyKrueger.ActiveNewValue;
-                            lvi.Tag = freddyKrueger;
+                                dc.ActiveNewValue = dc.Active;
+                            lvi.Checked = dc.ActiveNewValue;
+                            lvi.Tag = dc;
                         }
                         domain.ResetNewDcValues = false;
                     }

@@ -217,8 +217,8 @@ namespace EvleTra.ActiveDirectoryJanitor
 				parent = parent.Substring(parent.IndexOf('/', 7) + 1);
 				parent = parent.Replace("LDAP://", "");
 
-				string[] opar = parent.Split(new Char[] { ',' });
-				foreach (string par in opar)
+				string[] parentParts = parent.Split(new Char[] { ',' });
+				foreach (string par in parentParts)
 				{
 					tmp = par.Split(new Char[] { '=' });
 					if (tmp.Length == 2)

@@ -50,8 +50,8 @@ namespace DalnoVik.Gui
 		{
 			get
 			{
-				System.Reflection.Assembly ass = System.Reflection.Assembly.GetEntryAssembly();
-				if(ass != null)
+				System.Reflection.Assembly entryAssembly = System.Reflection.Assembly.GetEntryAssembly();
+				if(entryAssembly != null)
 				{
 					return System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString();
 				}

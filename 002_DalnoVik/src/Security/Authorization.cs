@@ -235,11 +235,11 @@ namespace DalnoVik.Security
 		/// <summary>
 		/// Get the account name from a sid
 		/// </summary>
-		/// <param name="zid">The sid in byte form</param>
+		/// <param name="sid">The sid in byte form</param>
 		/// <returns>Account name</returns>
-		public static string GetAccountNameFromSid(byte[] zid)
+		public static string GetAccountNameFromSid(byte[] sid)
 		{
-			if (zid == null)
+			if (sid == null)
 				throw new ArgumentNullException("sid", "sid cannot be null");
 			string domain = "";
 			int n = 0;
@@ -247,7 +247,7 @@ namespace DalnoVik.Security
 			int d;
 			// will fail to populate name and domain
 			// can not find out how to get this to work using marshaling
-			LookupAccountSid(null, zid, null, ref n, null, ref m, out d);   
+			LookupAccountSid(null, sid, null, ref n, null, ref m, out d);   
 			int error = Marshal.GetLastWin32Error();
 			if (error != bufferToSmallError) // 122
 			{
@@ -255,7 +255,7 @@ namespace DalnoVik.Security
 			}				
 			StringBuilder name = new StringBuilder(n);
 			StringBuilder dom = new StringBuilder(m);
-			bool b = LookupAccountSid(null, zid, name, ref n, dom, ref m, out d);
+			bool b = LookupAccountSid(null, sid, name, ref n, dom, ref m, out d);
 			if (!b)
 			{
 				throw new Win32Exception(Marshal.GetLastWin32Error());
@@ -327,10 +327,10 @@ namespace DalnoVik.Security
 		public static byte[] ConvertStringSidToSid(string stringSid)
 		{
 			IntPtr p = IntPtr.Zero;
-			bool peersValid;
+			bool converted;
 			int n = 0;
-			peersValid = ConvertStringSidToSid(stringSid, ref p);
-			if (!peersValid)
+			converted = ConvertStringSidToSid(stringSid, ref p);
+			if (!converted)
 			{
 				throw new Win32Exception(Marshal.GetLastWin32Error());
 			}
@@ -338,11 +338,11 @@ namespace DalnoVik.Security
 			{
 				n = (int)GetLengthSid(p);
 			}
-			byte[] peersSid = new byte[n];  
-			Marshal.Copy(p, peersSid, 0, n); 
+			byte[] sid = new byte[n];  
+			Marshal.Copy(p, sid, 0, n); 
 			Marshal.FreeHGlobal(p);
 
-			return peersSid;
+			return sid;
 		}
 		#endregion
 	}

@@ -71,8 +71,8 @@ namespace DalnoVik.Setup
 					Tracer.Log("Settings user interface level to '{0}'",userInterfaceLevel.ToString());
 				}
 
-				nint darthphWnd=IntPtr.Zero;
-				Win32.MsiSetInternalUI(userInterfaceLevel, ref darthphWnd);
+				nint parentWindow=IntPtr.Zero;
+				Win32.MsiSetInternalUI(userInterfaceLevel, ref parentWindow);
 				
 				int iReturn=0;
 
@@ -484,9 +484,9 @@ namespace DalnoVik.Setup
 					Tracer.Log("Setting user interface to be quiet.");
 				}
 
-				nint darthphWnd=IntPtr.Zero;
+				nint parentWindow=IntPtr.Zero;
 
-				Win32.MsiSetInternalUI(userInterfaceLevel, ref darthphWnd);
+				Win32.MsiSetInternalUI(userInterfaceLevel, ref parentWindow);
 
 				int result;
 
@@ -791,8 +791,8 @@ namespace DalnoVik.Setup
 		{
 			get
 			{
-				nint darthphWnd=IntPtr.Zero;
-				Win32.MsiSetInternalUI(UserInterfaceLevels.None, ref darthphWnd);
+				nint parentWindow=IntPtr.Zero;
+				Win32.MsiSetInternalUI(UserInterfaceLevels.None, ref parentWindow);
 
 				nint phPackage=GetPackageHandle();
 				int returnValue=0;
@@ -927,8 +927,8 @@ namespace DalnoVik.Setup
 		private string GetPackageProperty(string propertyName) 
 		{
 
-			nint test=IntPtr.Zero;
-			Win32.MsiSetInternalUI(UserInterfaceLevels.None, ref test);
+			nint parentWindow=IntPtr.Zero;
+			Win32.MsiSetInternalUI(UserInterfaceLevels.None, ref parentWindow);
 
 			int pacSize=255;
 			StringBuilder PackageValue=new StringBuilder(pacSize);

@@ -187,9 +187,9 @@ namespace DalnoVik.GroupPolicy.Targets
 
             p = p.Replace("LDAP://", "");
 
-            foreach (string pelm in p.Split(','))
+            foreach (string rdn in p.Split(','))
             {
-                string[] ele = pelm.Split('=');
+                string[] ele = rdn.Split('=');
 
                 if (ele.Length == 2)
                 {

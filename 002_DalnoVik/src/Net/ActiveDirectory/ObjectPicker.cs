@@ -441,15 +441,15 @@ namespace DalnoVik.Net.ActiveDirectory
 			// Initialize reads scope records through a raw pointer, so the struct is copied into
 			// unmanaged memory sized by Marshal.SizeOf, with its string fields marshaled as
 			// LPWStr.
-			IntPtr sulut = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO)));
-			Marshal.StructureToPtr(aDsScopeInit[0], sulut, false);
+			IntPtr pScopeInitInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO)));
+			Marshal.StructureToPtr(aDsScopeInit[0], pScopeInitInfo, false);
 			DSOP_INIT_INFO dsInit = new DSOP_INIT_INFO();
 			// cbSize is the marshaled size of DSOP_INIT_INFO, which differs between 32-bit and
 			// 64-bit processes because of its pointer fields.
 			dsInit.cbSize = (uint) Marshal.SizeOf(dsInit);
 			dsInit.pwzTargetComputer = null;	// Meaning local machine
 			dsInit.cDsScopeInfos = 1; // number of initialization structs
-			dsInit.aDsScopeInfos = sulut; // pointer to initialization structs array
+			dsInit.aDsScopeInfos = pScopeInitInfo; // pointer to initialization structs array
 			dsInit.flOptions = DSOP_INIT_INFO_FLAGS.DSOP_FLAG_MULTISELECT
 				| DSOP_INIT_INFO_FLAGS.DSOP_FLAG_SKIP_TARGET_COMPUTER_DC_CHECK;		// ignore dc server check error (local service not running etc.)
 			dsInit.cAttributesToFetch = 0;
@@ -458,8 +458,8 @@ namespace DalnoVik.Net.ActiveDirectory
 			// Initialize must run before InvokeDialog; the returned interface is ready to show the
 			// dialog with the settings above.
 			dsObjectPicker.Initialize(ref dsInit);
-			Marshal.DestroyStructure(sulut, typeof(DSOP_SCOPE_INIT_INFO));
-			Marshal.FreeHGlobal(sulut);
+			Marshal.DestroyStructure(pScopeInitInfo, typeof(DSOP_SCOPE_INIT_INFO));
+			Marshal.FreeHGlobal(pScopeInitInfo);
 			return dsObjectPicker;
 
 		}
@@ -493,13 +493,13 @@ namespace DalnoVik.Net.ActiveDirectory
 							
 			// The record is copied to unmanaged memory because DSOP_INIT_INFO carries only its
 			// address in aDsScopeInfos, with a count of 1.
-			IntPtr sulut = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO)));
-			Marshal.StructureToPtr(aDsScopeInit[0], sulut, false);
+			IntPtr pScopeInitInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO)));
+			Marshal.StructureToPtr(aDsScopeInit[0], pScopeInitInfo, false);
 			DSOP_INIT_INFO dsInit = new DSOP_INIT_INFO();
 			dsInit.cbSize = (uint) Marshal.SizeOf(dsInit);
 			dsInit.pwzTargetComputer = null;	// Meaning local machine
 			dsInit.cDsScopeInfos = 1; // number of initialization structs
-			dsInit.aDsScopeInfos = sulut; // pointer to initialization structs array
+			dsInit.aDsScopeInfos = pScopeInitInfo; // pointer to initialization structs array
 			dsInit.flOptions = DSOP_INIT_INFO_FLAGS.DSOP_FLAG_MULTISELECT
 				| DSOP_INIT_INFO_FLAGS.DSOP_FLAG_SKIP_TARGET_COMPUTER_DC_CHECK;		// ignore dc server check error (local service not running etc.)
 			dsInit.cAttributesToFetch = 0;
@@ -508,8 +508,8 @@ namespace DalnoVik.Net.ActiveDirectory
 			// Initialize reads dsInit and the scope record it points to; after it returns, the
 			// picker is ready for InvokeDialog.
 			dsObjectPicker.Initialize(ref dsInit);
-			Marshal.DestroyStructure(sulut, typeof(DSOP_SCOPE_INIT_INFO));
-			Marshal.FreeHGlobal(sulut);
+			Marshal.DestroyStructure(pScopeInitInfo, typeof(DSOP_SCOPE_INIT_INFO));
+			Marshal.FreeHGlobal(pScopeInitInfo);
 			return dsObjectPicker;
 
 		}
@@ -547,13 +547,13 @@ namespace DalnoVik.Net.ActiveDirectory
 			aDsScopeInit[0].pwzDcName  = null;
 			aDsScopeInit[0].hr      = HRESULT.S_OK; // Not used.
 							
-			IntPtr sulut = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO)));
-			Marshal.StructureToPtr(aDsScopeInit[0], sulut, false);
+			IntPtr pScopeInitInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO)));
+			Marshal.StructureToPtr(aDsScopeInit[0], pScopeInitInfo, false);
 			DSOP_INIT_INFO dsInit = new DSOP_INIT_INFO();
 			dsInit.cbSize = (uint) Marshal.SizeOf(dsInit);
 			dsInit.pwzTargetComputer = null;	// Meaning local machine
 			dsInit.cDsScopeInfos = 1; // number of initialization structs
-			dsInit.aDsScopeInfos = sulut; // pointer to initialization structs array
+			dsInit.aDsScopeInfos = pScopeInitInfo; // pointer to initialization structs array
 			dsInit.flOptions = DSOP_INIT_INFO_FLAGS.DSOP_FLAG_MULTISELECT
 				| DSOP_INIT_INFO_FLAGS.DSOP_FLAG_SKIP_TARGET_COMPUTER_DC_CHECK;		// ignore dc server check error (local service not running etc.)
 			dsInit.cAttributesToFetch = 0;
@@ -561,8 +561,8 @@ namespace DalnoVik.Net.ActiveDirectory
 			// Initialize configures the picker from dsInit; the caller then invokes the dialog on
 			// the returned interface.
 			dsObjectPicker.Initialize(ref dsInit);
-			Marshal.DestroyStructure(sulut, typeof(DSOP_SCOPE_INIT_INFO));
-			Marshal.FreeHGlobal(sulut);
+			Marshal.DestroyStructure(pScopeInitInfo, typeof(DSOP_SCOPE_INIT_INFO));
+			Marshal.FreeHGlobal(pScopeInitInfo);
 			return dsObjectPicker;
 		}
 		#endregion
@@ -613,19 +613,19 @@ namespace DalnoVik.Net.ActiveDirectory
 			dataObj.GetData(ref fmt, ref stg);
 			// The selection list lives in the HGLOBAL that GetData filled. Locking yields its
 			// address, and the finally block unlocks it even if a directory lookup below throws.
-			IntPtr pStuff = GlobalLock(stg.hGlobal);
+			IntPtr pSelectionList = GlobalLock(stg.hGlobal);
 			try
 			{
 				// The block starts with the 32-bit item count, followed by the 32-bit
 				// fetched-attribute count and then the DS_SELECTION array.
-				Int32 numItemsSelected =  Marshal.ReadInt32(pStuff);
+				Int32 numItemsSelected =  Marshal.ReadInt32(pSelectionList);
                 // A count of zero or less skips the loop and leaves the result null.
                 if (numItemsSelected>0) 
 				{
 					// One AdObject per selected item, kept in the order the picker returns them.
 					translatedSelections = new AdObject[numItemsSelected];
 					// increment to move to array aspect
-					pStuff = IntPtr.Add(pStuff,
+					pSelectionList = IntPtr.Add(pSelectionList,
 						Marshal.SizeOf(typeof(UInt32)) * 2);
 					// The array starts 8 bytes in, past the two 32-bit counts, and each pass
 					// advances by the record size. With 48-byte records, items sit at offsets 8,
@@ -634,9 +634,9 @@ namespace DalnoVik.Net.ActiveDirectory
 					{
 						// Copies the record's strings into managed strings; the pointer advance
 						// must come after this copy, because it leaves this record.
-						DS_SELECTION obj = (DS_SELECTION)Marshal.PtrToStructure(pStuff, 
+						DS_SELECTION obj = (DS_SELECTION)Marshal.PtrToStructure(pSelectionList, 
 							typeof(DS_SELECTION));
-						pStuff = IntPtr.Add(pStuff, Marshal.SizeOf(typeof(DS_SELECTION)));
+						pSelectionList = IntPtr.Add(pSelectionList, Marshal.SizeOf(typeof(DS_SELECTION)));
 						translatedSelections[i] = new AdObject();
 						translatedSelections[i].Name = obj.pwzName;
 						// Upn receives the ADsPath of the selection, not the pwzUPN value, which

@@ -119,13 +119,13 @@ namespace DalnoVik.Net.Dhcp
 		{
 			get
 			{
-				int dhcpMsj, dhcpSmj;
-				int result = DhcpGetVersion(this.serverIpAddress, out dhcpMsj, out dhcpSmj);
+				int majorVersion, minorVersion;
+				int result = DhcpGetVersion(this.serverIpAddress, out majorVersion, out minorVersion);
 				if(result != 0)
 				{
 					throw new Win32Exception(result);
 				}
-				return dhcpMsj + "." + dhcpSmj;
+				return majorVersion + "." + minorVersion;
 			}
 		}
 
