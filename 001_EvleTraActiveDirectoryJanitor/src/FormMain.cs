@@ -380,8 +380,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 
 				// Replaces the one-pixel border padding given to the banner host in
 				// InitializeComponent.
-				Padding p = new Padding(-5,-5,-5,-14);
-				pnlBrowser.Padding = p;
+				pnlBrowser.Padding = new Padding(-5,-5,-5,-14);
 				AdManager ad = new AdManager(webBrowser, this);
 				// AdManager gets this form so it can call ShowAdPanel or HideAdPanel. The thread
 				// is a foreground thread, so an unfinished fetch keeps the process alive after the

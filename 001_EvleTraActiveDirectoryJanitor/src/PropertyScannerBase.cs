@@ -213,7 +213,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 				string[] tmp;
 
 				//Att kolla par som inte finns 
-				string parent = DirectoryEntry.Parent.Path.ToString();
+				string parent = DirectoryEntry.Parent.Path;
 				parent = parent.Substring(parent.IndexOf('/', 7) + 1);
 				parent = parent.Replace("LDAP://", "");
 

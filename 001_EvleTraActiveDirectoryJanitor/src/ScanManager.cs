@@ -54,8 +54,6 @@ namespace EvleTra.ActiveDirectoryJanitor
 				grid.InitializePropertyColumns(Program.CurrentScanOperation.ScanProperties);
 				this.listNeedsToBeCleared = false;
 
-				EventHandler clicker = new EventHandler(this.ScanManager_Click);
-
 				if(computers != null)
 				{
 					ScanObjectRow row;

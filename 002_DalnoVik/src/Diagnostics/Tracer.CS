@@ -96,7 +96,7 @@ namespace DalnoVik.Diagnostics
       string assemblyName = "";
       try 
       {
-        string s = a.FullName.ToString();
+        string s = a.FullName;
         string[] parts;
         char[] separators = new char[]{','};
         parts = s.Split( separators );

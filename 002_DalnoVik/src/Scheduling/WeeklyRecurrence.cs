@@ -188,7 +188,7 @@ namespace DalnoVik.Scheduling {
 
 			foreach (TimeSpan ts in weekSchedule) {
 				DayOfWeek dow = (DayOfWeek)ts.Days;
-				XmlElement daynode = (XmlElement)root.SelectSingleNode(string.Format("{0}", dow.ToString()));
+				XmlElement daynode = (XmlElement)root.SelectSingleNode(dow.ToString());
 
 				XmlElement schedule = xmlDoc.CreateElement("Schedule");
 				schedule.SetAttribute("Start", string.Format("{0:D2}:{1:D2}", ts.Hours, ts.Minutes));

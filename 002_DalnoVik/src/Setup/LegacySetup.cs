@@ -18,8 +18,7 @@ namespace DalnoVik.Setup
 
 		public int Install	( string pathToPackage, string commandLine, System.TimeSpan maximumTimeAllowed )
 		{
-			int retVal = Install(pathToPackage, commandLine, maximumTimeAllowed, false);
-			return retVal;
+			return Install(pathToPackage, commandLine, maximumTimeAllowed, false);
 		}
 
 		public int Install	( string pathToPackage, string commandLine, System.TimeSpan maximumTimeAllowed, bool accessDesktop )
@@ -32,8 +31,7 @@ namespace DalnoVik.Setup
 
 		public int Uninstall	( string pathToPackage, string commandLine, System.TimeSpan maximumTimeAllowed )
 		{
-			int retVal = Uninstall(pathToPackage, commandLine, maximumTimeAllowed, false);
-			return retVal;
+			return Uninstall(pathToPackage, commandLine, maximumTimeAllowed, false);
 		}
 
 		public int Uninstall	( string pathToPackage, string commandLine, System.TimeSpan maximumTimeAllowed, bool accessDesktop )
@@ -227,7 +225,7 @@ namespace DalnoVik.Setup
 				try
 				{
 					success = Win32.WaitForSingleObject(procInfo.hProcess, (uint)maximumTimeAllowedToRun.TotalMilliseconds);
-					if (success == (int)258)
+					if (success == 258)
 					{
 						if (Tracer.Enabled)
 						{

@@ -419,7 +419,7 @@ namespace DalnoVik.Setup
 			int nextPatchResult = Win32.MsiEnumPatches(productGuid, enumValue++, patchNameBuffer, buffer, ref bufferPathLength);
 
 			// Iterate all patches
-			while (nextPatchResult == 0 || nextPatchResult == Win32.ERROR_MORE_DATA)
+			while (nextPatchResult == Win32.ERROR_SUCCESS || nextPatchResult == Win32.ERROR_MORE_DATA)
 			{
 				// Add the patch to the list
 				patchList.Add(patchNameBuffer.ToString());

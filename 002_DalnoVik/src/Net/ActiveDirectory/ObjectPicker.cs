@@ -421,8 +421,7 @@ namespace DalnoVik.Net.ActiveDirectory
 		{
 			// Creates the picker COM object; the cast makes the runtime query it for the
 			// IdsObjectPicker interface and fails if that is not supported.
-			DsObjectPicker xdDsObjectPicker = new DsObjectPicker();
-			IdsObjectPicker dsObjectPicker = (IdsObjectPicker)xdDsObjectPicker;
+			IdsObjectPicker dsObjectPicker = (IdsObjectPicker)new DsObjectPicker();
 
 			// Only one scope is configured, so a one-element array is built and just element 0 is
 			// copied to unmanaged memory below.
@@ -474,8 +473,7 @@ namespace DalnoVik.Net.ActiveDirectory
 		{
 			// Same construction as InitializeForComputers; only the uplevel and downlevel filters
 			// differ.
-			DsObjectPicker xdDsObjectPicker = new DsObjectPicker();
-			IdsObjectPicker dsObjectPicker = (IdsObjectPicker)xdDsObjectPicker;
+			IdsObjectPicker dsObjectPicker = (IdsObjectPicker)new DsObjectPicker();
 
 			DSOP_SCOPE_INIT_INFO[] aDsScopeInit = new DSOP_SCOPE_INIT_INFO[1];
 			aDsScopeInit[0].cbSize  = (uint) Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO));
@@ -523,8 +521,7 @@ namespace DalnoVik.Net.ActiveDirectory
 		private static IdsObjectPicker InitializeForGroups()
 		{
 			// Same construction as the other Initialize methods; only the filters below differ.
-			DsObjectPicker xdDsObjectPicker = new DsObjectPicker();
-			IdsObjectPicker dsObjectPicker = (IdsObjectPicker)xdDsObjectPicker;
+			IdsObjectPicker dsObjectPicker = (IdsObjectPicker)new DsObjectPicker();
 
 			DSOP_SCOPE_INIT_INFO[] aDsScopeInit = new DSOP_SCOPE_INIT_INFO[1];
 			aDsScopeInit[0].cbSize  = (uint) Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO));

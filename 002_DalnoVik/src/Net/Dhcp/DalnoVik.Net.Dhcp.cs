@@ -276,8 +276,7 @@ namespace DalnoVik.Net.Dhcp
 			long complete = (((long)(nativeDateTime.dwHighDateTime)) << 32) | (uint)(nativeDateTime.dwLowDateTime);
 			if (complete >= DateTime.MaxValue.ToFileTimeUtc())
 				return DateTime.MaxValue;
-			DateTime myDateTime = DateTime.FromFileTime(complete);
-			return myDateTime;
+			return DateTime.FromFileTime(complete);
 		}
 
 		public struct DhcpClientInformation
