@@ -22,7 +22,7 @@ test)
 	HOME=$test_home DOTNET_CLI_HOME=$HOME xvfb-run -a -s "-screen 0 1280x1024x24" dotnet test ActiveDirectoryJanitor.slnx --no-build -nologo
 	;;
 run)
-	dotnet build 001_EvleTraActiveDirectoryJanitor/ActiveDirectoryJanitor.csproj -v q -nologo
+	dotnet build EvleTra.ActiveDirectoryJanitor/ActiveDirectoryJanitor.csproj -v q -nologo
 	start_stand_ins
 	if [ -z "$DISPLAY" ]; then
 		Xvfb :99 -screen 0 1280x900x24 >/dev/null 2>&1 &
@@ -30,7 +30,7 @@ run)
 		echo "Xvfb on :99; screenshot: DISPLAY=:99 import -window root shot.png"
 		sleep 1
 	fi
-	cd 001_EvleTraActiveDirectoryJanitor/bin/Debug/net48
+	cd EvleTra.ActiveDirectoryJanitor/bin/Debug/net48
 	mono ActiveDirectoryJanitor.exe
 	;;
 *)
