@@ -622,12 +622,6 @@ namespace DalnoVik.Net.ActiveDirectory {
             // Clean up the supplied name.
             name = name.Replace("*", "").Trim();
 
-            string matchName = name;
-            int pos = matchName.IndexOf(".");
-            if (pos > 0) {
-                matchName = matchName.Substring(0, pos);
-            }
-
             ds.Filter = "(&(objectCategory=user)(|(name=" + EscapeLdapFilterValue(name) + "*)" +
                 "(sAMAccountName=" + EscapeLdapFilterValue(name) + "*)" +
                 "(displayName=" + EscapeLdapFilterValue(name) + "*)" +
@@ -637,7 +631,7 @@ namespace DalnoVik.Net.ActiveDirectory {
 
             if (scr.Count > 0) {
                 AdObjectName[] names = new AdObjectName[scr.Count];
-                pos = 0;
+                int pos = 0;
                 foreach (SearchResult sr in scr) {
                     // Find name of object
                     name = "";
@@ -708,12 +702,6 @@ namespace DalnoVik.Net.ActiveDirectory {
             ds.PropertiesToLoad.Add("name");
             ds.PropertiesToLoad.Add("sAMAccountName");
             ds.PropertiesToLoad.Add("displayName");
-
-            string matchName = name;
-            int pos = matchName.IndexOf(".");
-            if (pos > 0) {
-                matchName = matchName.Substring(0, pos);
-            }
 
             ds.Filter = "(&(objectCategory=user)(|(name=" + EscapeLdapFilterValue(name) +
                 ")(sAMAccountName=" + EscapeLdapFilterValue(name) +
