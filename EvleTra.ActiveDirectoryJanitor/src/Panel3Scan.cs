@@ -497,12 +497,7 @@ namespace EvleTra.ActiveDirectoryJanitor
 			DalnoVik.Diagnostics.Tracer.Log("Updating scan button");
 
 			// Enable stat again
-			toolScan.Text = "Start &Scanning";
-			toolScan.ImageIndex = 0;
-			toolScan.Enabled = true;
-			this.grid.Sortable = true;
-			this.imageLink1.Enabled = true;
-			this.UpdateOperationButtonsState();
+			this.EnableScanStart();
 
 			// Update the gui to reflect state
 
@@ -752,14 +747,22 @@ namespace EvleTra.ActiveDirectoryJanitor
 				ErrorDialog.DisplayError(this, err, "An error occured when starting or stopping the scanning operations.");
 				if (!scanManager.IsScanning)
 				{
-					toolScan.Text = "Start &Scanning";
-					toolScan.ImageIndex = 0;
-					toolScan.Enabled = true;
-					this.grid.Sortable = true;
-					this.imageLink1.Enabled = true;
-					this.UpdateOperationButtonsState();
+					this.EnableScanStart();
 				}
 			}
+		}
+
+		/// <summary>
+		/// Turns the Stop button back into Start and re-enables what toolScan_Click disabled.
+		/// </summary>
+		private void EnableScanStart()
+		{
+			toolScan.Text = "Start &Scanning";
+			toolScan.ImageIndex = 0;
+			toolScan.Enabled = true;
+			this.grid.Sortable = true;
+			this.imageLink1.Enabled = true;
+			this.UpdateOperationButtonsState();
 		}
 
 		private void toolExport_Click(object sender, SmartItemClickEventArgs e)

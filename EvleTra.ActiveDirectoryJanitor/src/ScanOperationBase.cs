@@ -446,11 +446,11 @@ namespace EvleTra.ActiveDirectoryJanitor
                         obj = null;
                     }
                 }
-                currentImportCurrentCount++;
             }
 
 
             progFileImport.Increment(1);
+            currentImportCurrentCount++;
 
 			string singular, plural;
 			singular = Program.CurrentScanOperation.GetUserMessage(UserMessages.ObjectName);
@@ -506,8 +506,6 @@ namespace EvleTra.ActiveDirectoryJanitor
             int count = 0;
             if (objects != null)
             {
-                lock (this)
-                {
                 foreach (AdObjectName ador in objects)
                 {
                     if (!scanObjects.ContainsKey(ador.LdapPath.ToLower()))
@@ -517,7 +515,6 @@ namespace EvleTra.ActiveDirectoryJanitor
                         scanObjects.Add(ador.LdapPath.ToLower(), "");
                         count++;
                     }
-                }
                 }
             }
 
