@@ -728,7 +728,6 @@ namespace DalnoVik.Setup
                 switch (returnValue)
                 {
                     case (int)Win32.ERROR_SUCCESS:
-                    case (int)Win32.ERROR_UNKNOWN_PRODUCT:
                         {
                             if (Tracer.Enabled)
                                 Tracer.Log("Uninstallation succeeded.");

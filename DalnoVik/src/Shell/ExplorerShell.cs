@@ -241,6 +241,7 @@ namespace DalnoVik.Shell
 				}
 
 				Console.WriteLine(res);
+				Marshal.ThrowExceptionForHR(res);
 			}
 
 			DalnoVik.Diagnostics.Tracer.LogExit();

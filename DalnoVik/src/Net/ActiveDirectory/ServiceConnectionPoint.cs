@@ -400,6 +400,8 @@ namespace DalnoVik.Net.ActiveDirectory
 					throw new Exception(string.Format("Service connection point object with guid {0} does not exist", guid));
 
 				DirectoryEntry diskEntry = new DirectoryEntry(servicePath);
+				// As in RegisterService, the properties are read and changed on the DN directory entry.
+				diskEntry = new DirectoryEntry("LDAP://" + diskEntry.Properties["distinguishedName"].Value.ToString());
 				UpdateDirectoryEntry(diskEntry, keywords, serviceBindingInformation, ServiceConnectionPoint.UpdateOperation.Unregister);
 
 				// Only delete the service if all keywords and service binding information has been removed

@@ -7,6 +7,16 @@ using System.Runtime.Serialization.Formatters.Binary;
 namespace DalnoVik.Net.Icp {
     internal abstract class Layer {
 
+        // Packets are this library's own types; any other type in a received string is refused.
+        private sealed class PacketDeserializationBinder : SerializationBinder {
+            public override Type BindToType(string assemblyName, string typeName) {
+                Type packetType = typeof(Layer).Assembly.GetType(typeName);
+                if (packetType == null)
+                    throw new SerializationException(string.Format("Type {0} is not a packet type", typeName));
+                return packetType;
+            }
+        }
+
         protected string Serialize(object packet) {
             string serializedString;
             MemoryStream memoryStream = new MemoryStream();
@@ -29,6 +39,7 @@ namespace DalnoVik.Net.Icp {
             MemoryStream memoryStream = new MemoryStream(Convert.FromBase64String(serializedPacket));
             try {
                 BinaryFormatter bF = new BinaryFormatter();
+                bF.Binder = new PacketDeserializationBinder();
                 packet = bF.Deserialize(memoryStream);
             }
             catch (SerializationException) {
